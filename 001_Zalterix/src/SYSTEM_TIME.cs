@@ -1,0 +1,1 @@
+using System; using System.Collections.Generic; using System.Text; namespace Zalterix { public struct SystemTime { public UInt16 wYear; public UInt16 wMonth; public UInt16 wDayOfWeek; public UInt16 wDay; public UInt16 wHour; public UInt16 wMinute; public UInt16 wSecond; public UInt16 wMilliseconds; } }
