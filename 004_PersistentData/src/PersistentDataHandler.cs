@@ -157,11 +157,11 @@ namespace PersistentData
 				if (obj != null)
 				{
 					PersistentDataHolder_p holder = new PersistentDataHolder_p(obj);
-					// Common-type values and ready holders go in a holder; other IPersistable_p
-					// objects are stored directly; anything else gets no data.
+					// Common-type values go in a holder and a ready holder is stored itself; other
+					// IPersistable_p objects are stored directly; anything else gets no data.
 					if ((obj is PersistentDataHolder_p) || holder.DataIsCommonType)
 					{
-						container.PersistentData = holder;
+						container.PersistentData = obj is PersistentDataHolder_p ? (PersistentDataHolder_p)obj : holder;
 					}
 					else if (obj is IPersistable_p)
 					{

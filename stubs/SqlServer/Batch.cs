@@ -1,8 +1,9 @@
 // Part of the SQL Server stand-in (see Program.cs): runs the statements of a batch. The server's
-// own statements (IF EXISTS, BEGIN/END, DECLARE, SET, EXEC, ALTER DATABASE, DROP DATABASE,
-// DROP LOGIN, DBCC CHECKDB, sp_addsrvrolemember) are carried out on the catalog; every other
-// statement is handed on to the current database's SQLite file, with T-SQL's N'' strings, dbo.
-// names and the catalog views sys.server_principals and sys.databases made SQLite's.
+// own statements (IF EXISTS, BEGIN/END, DECLARE, SET, EXEC, CREATE/ALTER/DROP DATABASE,
+// DROP LOGIN, DBCC CHECKDB, sp_addsrvrolemember, BEGIN TRANSACTION/COMMIT/ROLLBACK) are carried
+// out on the catalog or the database's file; every other statement is handed on to the current
+// database's SQLite file, with T-SQL's N'' strings, dbo. names, (max) lengths and the catalog views
+// sys.server_principals and sys.databases made SQLite's.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,7 +38,7 @@ namespace SqlServerStandIn
 
     class Batch
     {
-        private static readonly string[] s_controlWords = { "IF", "ELSE", "BEGIN", "END", "DECLARE", "EXEC", "EXECUTE", "DBCC", "PRINT" };
+        private static readonly string[] s_controlWords = { "IF", "ELSE", "BEGIN", "END", "DECLARE", "EXEC", "EXECUTE", "DBCC", "PRINT", "COMMIT", "ROLLBACK" };
         private static readonly string[] s_statementWords = { "SELECT", "INSERT", "UPDATE", "DELETE", "CREATE", "ALTER", "DROP", "TRUNCATE", "WITH" };
 
         private readonly Session m_session;
@@ -113,6 +114,20 @@ namespace SqlServerStandIn
                     position++;
                     Statement(ref position, execute && !condition);
                 }
+            }
+            else if (token.Is("BEGIN") && (Next(position).Is("TRAN") || Next(position).Is("TRANSACTION")))
+            {
+                position += 2;
+                Transaction(ref position, execute, "BEGIN IMMEDIATE");
+            }
+            else if (token.Is("COMMIT") || token.Is("ROLLBACK"))
+            {
+                position++;
+                if (position < m_tokens.Count && (m_tokens[position].Is("TRAN") || m_tokens[position].Is("TRANSACTION") || m_tokens[position].Is("WORK")))
+                {
+                    position++;
+                }
+                Transaction(ref position, execute, token.Text.ToUpperInvariant());
             }
             else if (token.Is("BEGIN"))
             {
@@ -195,6 +210,15 @@ namespace SqlServerStandIn
                 if (execute)
                 {
                     names.ForEach(DropDatabase);
+                }
+            }
+            else if (token.Is("CREATE") && Next(position).Is("DATABASE"))
+            {
+                position += 2;
+                string name = Name(ref position);
+                if (execute)
+                {
+                    CreateDatabase(name);
                 }
             }
             else if (token.Is("DROP") && Next(position).Is("LOGIN"))
@@ -388,6 +412,55 @@ namespace SqlServerStandIn
                     default:
                         throw new SqlError(102, 15, "Incorrect syntax near '" + option + "'.");
                 }
+                m_catalog.Save();
+            }
+            m_results.Done(0, -1);
+        }
+
+        /// <summary>A transaction of the database's file: BEGIN (IMMEDIATE, so two writers never wait on each other), COMMIT or ROLLBACK.</summary>
+        private void Transaction(ref int position, bool execute, string statement)
+        {
+            if (position < m_tokens.Count && m_tokens[position].Kind == Token.Kinds.Word && !StartsStatement(position) && !s_statementWords.Any(m_tokens[position].Is))
+            {
+                position++;
+            }
+            if (!execute)
+            {
+                return;
+            }
+            bool open = SQLitePCL.raw.sqlite3_get_autocommit(m_session.Sqlite.Handle) == 0;
+            if (statement != "BEGIN IMMEDIATE" && !open)
+            {
+                throw new SqlError(statement == "COMMIT" ? 3902 : 3903, 16, "The " + statement + " TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+            }
+            if (statement == "BEGIN IMMEDIATE" && open)
+            {
+                throw new SqlError(50000, 16, "A transaction is already open in this session.");
+            }
+            try
+            {
+                Execute(m_session.Sqlite, statement);
+            }
+            catch (SqliteException error)
+            {
+                throw Translate(error);
+            }
+            m_results.Done(0, -1);
+        }
+
+        /// <summary>CREATE DATABASE name: a new empty database, online and open to all.</summary>
+        private void CreateDatabase(string name)
+        {
+            lock (m_catalog.Lock)
+            {
+                if (m_catalog.FindDatabase(name) != null)
+                {
+                    throw new SqlError(1801, 16, "Database '" + name + "' already exists. Choose a different database name.");
+                }
+                DatabaseEntry database = new DatabaseEntry { Name = name };
+                File.Delete(m_catalog.DatabaseFile(database));
+                Session.Open(m_catalog.DatabaseFile(database)).Dispose();
+                m_catalog.Databases.Add(database);
                 m_catalog.Save();
             }
             m_results.Done(0, -1);
@@ -661,6 +734,12 @@ namespace SqlServerStandIn
                 {
                     replacement = "";
                     skip = 1;
+                }
+                else if (token.IsSymbol("(") && Next(i).Is("max") && i + 2 < end && m_tokens[i + 2].IsSymbol(")") && i > start && m_tokens[i - 1].Kind == Token.Kinds.Word)
+                {
+                    // nvarchar(max), varbinary(max): SQLite's types take no length.
+                    replacement = "";
+                    skip = 2;
                 }
                 else if ((view = CatalogView(i, out skip)) != null)
                 {
@@ -943,7 +1022,7 @@ namespace SqlServerStandIn
             Token token = m_tokens[position];
             return s_controlWords.Any(token.Is)
                 || (token.Is("SET") && Next(position).Kind == Token.Kinds.Variable)
-                || ((token.Is("ALTER") || token.Is("DROP")) && (Next(position).Is("DATABASE") || Next(position).Is("LOGIN")));
+                || ((token.Is("CREATE") || token.Is("ALTER") || token.Is("DROP")) && (Next(position).Is("DATABASE") || Next(position).Is("LOGIN")));
         }
 
         /// <summary>Whether the next data statement starts here, inside a statement that began with first.</summary>

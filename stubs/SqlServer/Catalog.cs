@@ -2,6 +2,8 @@
 // the data folder. seed.txt sets it up at the first start; catalog.txt keeps it from then on, in
 // the same format, one entry a line, fields separated by '|':
 //   database | name | state_desc (ONLINE, EMERGENCY, OFFLINE, ...) | user access (MULTI_USER, SINGLE_USER)
+//            | T-SQL script that creates its tables (seed.txt only; a relative path is taken from the
+//              stand-in's working folder, which start.sh makes the project's root)
 //   login | name | type_desc (WINDOWS_LOGIN, SQL_LOGIN) | is_disabled (0, 1) | server roles (sysadmin ...)
 // Each database is the SQLite file <name>.sqlite in the data folder.
 using System;
@@ -16,6 +18,7 @@ namespace SqlServerStandIn
         public string Name;
         public string State = "ONLINE";
         public string UserAccess = "MULTI_USER";
+        public string Script;
     }
 
     class LoginEntry
@@ -84,7 +87,8 @@ namespace SqlServerStandIn
                         {
                             Name = fields[1],
                             State = fields.Length > 2 && fields[2] != "" ? fields[2] : "ONLINE",
-                            UserAccess = fields.Length > 3 && fields[3] != "" ? fields[3] : "MULTI_USER"
+                            UserAccess = fields.Length > 3 && fields[3] != "" ? fields[3] : "MULTI_USER",
+                            Script = fields.Length > 4 && fields[4] != "" ? Path.GetFullPath(fields[4]) : null
                         });
                     }
                     else if (fields[0] == "login" && fields.Length >= 2)
@@ -102,6 +106,15 @@ namespace SqlServerStandIn
             if (FindDatabase("master") == null)
             {
                 m_databases.Insert(0, new DatabaseEntry { Name = "master" });
+            }
+            // A seeded database with a script is created by it, as an installer attaches the shipped database.
+            foreach (DatabaseEntry database in m_databases.Where(d => d.Script != null && !File.Exists(DatabaseFile(d))))
+            {
+                string error = Session.RunScript(this, database, File.ReadAllText(database.Script));
+                if (error != null)
+                {
+                    Console.Error.WriteLine("The script " + database.Script + " of database " + database.Name + " failed: " + error);
+                }
             }
             Save();
         }

@@ -60,7 +60,11 @@ namespace SqlServerStandIn
             Flush();
             m_writer.Message(TdsType.Error, error.Number, error.Severity, error.Message);
             m_failed = true;
+            ErrorText = ErrorText ?? error.Number + ": " + error.Message;
         }
+
+        /// <summary>The first error of the request, null when there was none.</summary>
+        public string ErrorText { get; private set; }
 
         public byte[] Finish()
         {

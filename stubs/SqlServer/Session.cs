@@ -29,6 +29,30 @@ namespace SqlServerStandIn
             m_id = System.Threading.Interlocked.Increment(ref s_lastId);
         }
 
+        /// <summary>A session of the stand-in itself in a database, for the statements of a script.</summary>
+        private Session(Catalog catalog, DatabaseEntry database)
+        {
+            m_catalog = catalog;
+            Database = database;
+            OpenDatabase();
+        }
+
+        /// <summary>Runs a T-SQL script in a database, as its installer does; the first error ends it and is returned.</summary>
+        public static string RunScript(Catalog catalog, DatabaseEntry database, string sql)
+        {
+            Session session = new Session(catalog, database);
+            try
+            {
+                Results results = new Results(false);
+                new Batch(session, results, new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)).Run(sql);
+                return results.ErrorText;
+            }
+            finally
+            {
+                session.CloseDatabase();
+            }
+        }
+
         /// <summary>The current database, null before login.</summary>
         public DatabaseEntry Database { get; private set; }
 
@@ -52,6 +76,11 @@ namespace SqlServerStandIn
                 byte[] payload;
                 while (m_tds.Read(out type, out reset, out payload))
                 {
+                    // A pooled connection taken up again starts afresh: what its last user left open is rolled back.
+                    if (reset && m_sqlite != null && SQLitePCL.raw.sqlite3_get_autocommit(m_sqlite.Handle) == 0)
+                    {
+                        new SqliteCommand("ROLLBACK", m_sqlite).ExecuteNonQuery();
+                    }
                     switch (type)
                     {
                         case TdsType.PreLogin:

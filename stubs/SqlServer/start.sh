@@ -72,7 +72,7 @@ kinit -k -t "$krb/user.keytab" "$user"
 exe=$here/bin/Debug/net48/SqlServer.exe
 [ -f "$exe" ] || dotnet build "$here/SqlServer.csproj" -v q >/dev/null
 if ! running "$SQLSERVER_STATE/server.pid"; then
-  nohup mono "$exe" >> "$SQLSERVER_STATE/server.log" 2>&1 < /dev/null &
+  (cd "$here/../.." && exec nohup mono "$exe" >> "$SQLSERVER_STATE/server.log" 2>&1 < /dev/null) &
   echo $! > "$SQLSERVER_STATE/server.pid"
   for _ in $(seq 100); do
     (exec 3<>/dev/tcp/127.0.0.1/"$SQLSERVER_PORT") 2>/dev/null && break

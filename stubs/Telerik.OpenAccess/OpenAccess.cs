@@ -1,14 +1,16 @@
 // Stand-in for the Telerik OpenAccess ORM (Telerik.OpenAccess.dll), which cannot be had here: the
 // attributes, scope and transaction interfaces, Database, context and exception types that
-// PersistentData (004) uses. It compiles 004 and keeps the mapping it is given; the run-time
-// object store is not part of this stand-in yet, so Database and OpenAccessContext report that
-// their data access is not implemented.
+// PersistentData (004) uses. The objects are kept in a SQL Server database: Database.Get reads the
+// connection and the fluent mapping of the assemblies it is given, and its object scopes load,
+// insert, update and delete the objects' rows (see Runtime/).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
+using Telerik.OpenAccess.Runtime;
 
 namespace Telerik.OpenAccess
 {
@@ -58,8 +60,18 @@ namespace Telerik.OpenAccess
     {
     }
 
+    /// <summary>The key of a stored object: its type and the id of its row.</summary>
     public class ObjectKey
     {
+        public ObjectKey(string typeName, object id)
+        {
+            TypeName = typeName;
+            Id = id;
+        }
+
+        public string TypeName { get; private set; }
+
+        public object Id { get; private set; }
     }
 
     public interface ITransaction
@@ -116,23 +128,41 @@ namespace Telerik.OpenAccess
     {
     }
 
-    /// <summary>A store reached through a connection id of the application's configuration.</summary>
+    /// <summary>
+    /// A database named by a connection id of the configuration beside the given assemblies,
+    /// holding the classes their fluent mapping describes.
+    /// </summary>
     public class Database : IDisposable
     {
-        private Database()
+        private readonly Store m_store;
+
+        private Database(Store store)
         {
+            m_store = store;
         }
 
+        /// <summary>Reads the connection's definition and the mapping; the server is reached when a scope is opened.</summary>
         public static Database Get(string connectionId, XmlElement backendConfiguration, Assembly[] assemblies)
         {
-            throw new NotImplementedException("The OpenAccess stand-in has no object store yet (connection '" + connectionId + "').");
+            return new Database(new Store(Model.From(assemblies), Store.Resolve(connectionId, assemblies)));
         }
 
-        public string ConnectionURL { get; private set; }
+        /// <summary>The connection as Server=...;Instance=...;Database=...;Integrated Security=....</summary>
+        public string ConnectionURL
+        {
+            get
+            {
+                SqlConnectionStringBuilder settings = m_store.Settings;
+                string[] source = settings.DataSource.Split('\\');
+                return "Server=" + source[0] + ";Instance=" + (source.Length > 1 ? source[1] : "") + ";Database=" + settings.InitialCatalog + ";Integrated Security=" + settings.IntegratedSecurity;
+            }
+        }
 
+        /// <summary>A new scope over the database; a database that cannot be opened throws DatabaseNotFoundException.</summary>
         public IObjectScope GetObjectScope()
         {
-            throw new NotImplementedException("The OpenAccess stand-in has no object store yet.");
+            m_store.Open().Dispose();
+            return new ObjectScope(m_store);
         }
 
         public void Dispose()
@@ -142,8 +172,14 @@ namespace Telerik.OpenAccess
 
     public class OpenAccessException : Exception
     {
-        public OpenAccessException(string message, Exception inner) : base(message, inner)
+        public OpenAccessException(string message, Exception inner) : this(message, inner, null)
         {
+        }
+
+        public OpenAccessException(string message, Exception inner, Exceptions.IBackendError backendError) : base(message, inner)
+        {
+            BackendError = backendError;
+            InnerExceptions = inner == null ? null : new List<Exception> { inner };
         }
 
         public Exceptions.IBackendError BackendError { get; protected set; }
@@ -250,11 +286,15 @@ namespace Telerik.OpenAccess
     }
 
     /// <summary>
-    /// A domain context over a connection, a backend configuration and the mapping of a metadata
-    /// source; it keeps all three.
+    /// A domain context over a connection (a name of the configuration beside the metadata
+    /// source's assembly, or a connection string), a backend configuration and the mapping of a
+    /// metadata source. Its objects live in one object scope; Add and Delete begin a transaction
+    /// that SaveChanges commits and ClearChanges rolls back.
     /// </summary>
     public abstract class OpenAccessContext : IDisposable
     {
+        private ObjectScope m_scope;
+
         protected OpenAccessContext(string connectionStringOrName, BackendConfiguration backendConfiguration, Metadata.MetadataSource metadataSource)
         {
             ConnectionString = connectionStringOrName;
@@ -268,39 +308,77 @@ namespace Telerik.OpenAccess
 
         public Metadata.MetadataSource MetadataSource { get; private set; }
 
+        private ObjectScope Scope
+        {
+            get
+            {
+                if (m_scope == null)
+                {
+                    Model model = Model.From(new[] { (Metadata.Fluent.FluentMetadataSource)MetadataSource });
+                    m_scope = new ObjectScope(new Store(model, Store.Resolve(ConnectionString, new[] { MetadataSource.GetType().Assembly })));
+                }
+                return m_scope;
+            }
+        }
+
+        private ClassMap Map(Type type)
+        {
+            ClassMap map = Scope.Store.Model.For(type);
+            if (map == null)
+            {
+                throw new Exceptions.InvalidOperationException("The type " + type.FullName + " is not mapped.");
+            }
+            return map;
+        }
+
         public IQueryable<T> GetAll<T>()
         {
-            throw new NotImplementedException("The OpenAccess stand-in has no object store yet.");
+            return Scope.Extent(Map(typeof(T)), null, null, false).Cast<T>().AsQueryable();
         }
 
         public T GetObjectByKey<T>(ObjectKey key)
         {
-            throw new NotImplementedException("The OpenAccess stand-in has no object store yet.");
+            ClassMap map = Scope.Store.Model.ForName(key.TypeName) ?? Map(typeof(T));
+            return (T)Scope.GetObjectById(new ObjectIdentity(map, Convert.ToInt32(key.Id)));
         }
 
         public void Add(object entity)
         {
-            throw new NotImplementedException("The OpenAccess stand-in has no object store yet.");
+            Begin();
+            Scope.Add(entity);
         }
 
         public void Delete(object entity)
         {
-            throw new NotImplementedException("The OpenAccess stand-in has no object store yet.");
+            Begin();
+            Scope.Remove(entity);
         }
 
         public void SaveChanges()
         {
-            throw new NotImplementedException("The OpenAccess stand-in has no object store yet.");
+            if (Scope.Transaction.IsActive)
+            {
+                Scope.Transaction.Commit();
+            }
         }
 
         public void ClearChanges()
         {
-            throw new NotImplementedException("The OpenAccess stand-in has no object store yet.");
+            Scope.Transaction.Rollback();
         }
 
+        private void Begin()
+        {
+            if (!Scope.Transaction.IsActive)
+            {
+                Scope.Transaction.Begin();
+            }
+        }
+
+        /// <summary>The schema handler of the context's database (an ISchemaHandler).</summary>
         public object GetSchemaHandler()
         {
-            throw new NotImplementedException("The OpenAccess stand-in has no object store yet.");
+            return new SchemaHandler(Scope.Store);
         }
 
         public void Dispose()
@@ -323,11 +401,12 @@ namespace Telerik.OpenAccess.Exceptions
         }
     }
 
-    /// <summary>The database of a connection cannot be reached; BackendError carries the server's error.</summary>
+    /// <summary>The database of a connection cannot be opened; BackendError carries the server's error.</summary>
     public class DatabaseNotFoundException : DataStoreException
     {
-        public DatabaseNotFoundException(string message, Exception inner) : base(message, inner)
+        public DatabaseNotFoundException(string message, Exception inner, IBackendError backendError) : base(message, inner)
         {
+            BackendError = backendError;
         }
     }
 

@@ -12,6 +12,12 @@ namespace PersistentData.Tests
     {
         public static void Run(Action action)
         {
+            Run("main", action);
+        }
+
+        /// <summary>Runs test code on a thread of the given name, as a worker thread of the host.</summary>
+        public static void Run(string name, Action action)
+        {
             Exception failure = null;
             Thread thread = new Thread(() =>
             {
@@ -24,7 +30,7 @@ namespace PersistentData.Tests
                     failure = error;
                 }
             });
-            thread.Name = "main";
+            thread.Name = name;
             thread.Start();
             thread.Join();
             if (failure != null)

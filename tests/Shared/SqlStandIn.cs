@@ -14,6 +14,12 @@ namespace TestSupport
     {
         private static readonly string s_folder = Find();
 
+        /// <summary>The stand-in's folder, stubs/SqlServer.</summary>
+        public static string Folder
+        {
+            get { return s_folder; }
+        }
+
         public static string Data
         {
             get { return Path.Combine(Path.GetTempPath(), "sqlserver-standin-tests"); }

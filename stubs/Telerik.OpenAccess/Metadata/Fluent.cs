@@ -29,7 +29,7 @@ namespace Telerik.OpenAccess.Metadata
 namespace Telerik.OpenAccess.Metadata.Fluent
 {
     /// <summary>The settings of one part of a mapping, by name, as the fluent calls gave them.</summary>
-    public abstract class MappingSettings<TSelf> where TSelf : MappingSettings<TSelf>
+    public abstract class MappingSettings
     {
         private readonly Dictionary<string, object> m_settings = new Dictionary<string, object>();
 
@@ -41,9 +41,19 @@ namespace Telerik.OpenAccess.Metadata.Fluent
             get { return m_settings; }
         }
 
+        /// <summary>A setting's value, null when it was not given.</summary>
+        public object Setting(string name)
+        {
+            object value;
+            return m_settings.TryGetValue(name, out value) ? value : null;
+        }
+    }
+
+    public abstract class MappingSettings<TSelf> : MappingSettings where TSelf : MappingSettings<TSelf>
+    {
         protected TSelf Set(string name, object value)
         {
-            m_settings[name] = value;
+            Settings[name] = value;
             return (TSelf)this;
         }
 
@@ -130,15 +140,18 @@ namespace Telerik.OpenAccess.Metadata.Fluent
 
     public abstract class MappingConfiguration
     {
-        private readonly List<object> m_members = new List<object>();
+        private readonly List<MappingSettings> m_members = new List<MappingSettings>();
 
         /// <summary>The configurations of the mapped members, in the order they were given.</summary>
-        public IList<object> Members
+        public IList<MappingSettings> Members
         {
             get { return m_members; }
         }
 
         public abstract Type MappedType { get; }
+
+        /// <summary>How the type itself is stored.</summary>
+        public abstract TypeConfiguration Type { get; }
 
         internal static string MemberOf(LambdaExpression member)
         {
@@ -163,7 +176,7 @@ namespace Telerik.OpenAccess.Metadata.Fluent
             get { return typeof(T); }
         }
 
-        public TypeConfiguration Type
+        public override TypeConfiguration Type
         {
             get { return m_type; }
         }

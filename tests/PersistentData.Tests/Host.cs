@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using TestSupport;
+
+namespace PersistentData.Tests
+{
+    /// <summary>
+    /// Starts the persistent data as a host does, on the SQL Server stand-in: the databases made by
+    /// the shipped script, the provider on a connection id of the shipped configuration, and the
+    /// data tree initialised from the plug-in tree on the UI thread "main".
+    /// </summary>
+    internal static class Host
+    {
+        public const string Script = "004_PersistentData/Database/ExpressoDB.sql";
+
+        /// <summary>A fresh stand-in with these databases, the provider back on LocalConnection.</summary>
+        public static void StartServer(params string[] databases)
+        {
+            SqlStandIn.Start(databases.Select(d => "database|" + d + "|ONLINE|MULTI_USER|" + Script).ToArray());
+            Reconnect("LocalConnection");
+        }
+
+        /// <summary>ExpressoDB and ExpressoDemoDB, and the tree of a first start in ExpressoDB.</summary>
+        public static void Start()
+        {
+            StartServer("ExpressoDB", "ExpressoDemoDB");
+            Initialize();
+        }
+
+        public static void Initialize()
+        {
+            MainThread.Run(() => new PersistentDataHandler().initialize(true));
+        }
+
+        /// <summary>As a new start of the host: the provider, its scopes and the cached id registry are dropped.</summary>
+        public static void Reconnect(string connectionID)
+        {
+            ObjectScopeProvider.ConnectionID = connectionID;
+            PersistentDataHandler.DataContainerIDList = null;
+        }
+
+        public static List<string> Rows(string sql, string database = "ExpressoDB")
+        {
+            return SqlStandIn.Query(database, sql);
+        }
+
+        /// <summary>Runs a host program with the stand-in's environment; its error output (empty when it succeeds).</summary>
+        public static string Run(string program, params string[] arguments)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + program + "\" " + string.Join(" ", arguments.Select(a => "\"" + a + "\"")))
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true
+            };
+            using (Process process = Process.Start(start))
+            {
+                string error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                return error;
+            }
+        }
+
+        public static DataContainer_p Node(string name)
+        {
+            return PersistentDataHandler.getDataNodeByName(name);
+        }
+
+        /// <summary>A new container under the parent, holding the value (in a holder when it is a common type).</summary>
+        public static DataContainer_p Add(DataContainer_p parent, string name, object value)
+        {
+            DataContainer_p node = new DataContainer_p(name);
+            PersistentDataHolder_p holder = new PersistentDataHolder_p(value);
+            node.PersistentData = holder.DataIsCommonType ? holder : value as IPersistable_p;
+            node.Parent = parent;
+            parent.addChild(node);
+            return node;
+        }
+    }
+}
