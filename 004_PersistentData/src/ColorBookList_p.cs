@@ -32,9 +32,10 @@ namespace PersistentData
                 return false;
             }
             ObjectScopeProvider.BeginTransaction();
-            m_ColorBooks.Add(ColorBookID, newBook);
-            // Runs inside the transaction so the scope sees the new entry before the commit.
+            // Refreshed before the add, so the add works on the stored state and the new entry is
+            // committed with it.
             ObjectScopeProvider.ObjectScope().Refresh(m_ColorBooks);
+            m_ColorBooks.Add(ColorBookID, newBook);
             ObjectScopeProvider.CommitTransaction();
             return true;
 
@@ -83,6 +84,7 @@ namespace PersistentData
                 return false;
             }
 
+            ObjectScopeProvider.BeginTransaction();
             bool result= m_ColorBooks.Remove(BookID);
             ObjectScopeProvider.CommitTransaction();
 

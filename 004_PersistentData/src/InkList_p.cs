@@ -42,10 +42,10 @@ namespace PersistentData
 				return false;
 			}
 			ObjectScopeProvider.BeginTransaction();
-			this.m_Inks.Add(InkID, newInk);
-			// The refresh happens inside the open transaction, before the commit, so the new entry
-			// is part of the same unit of work.
+			// The dictionary is refreshed before the add, so the add works on its stored state and
+			// the new entry is committed with it.
 			ObjectScopeProvider.ObjectScope().Refresh(this.m_Inks);
+			this.m_Inks.Add(InkID, newInk);
 			ObjectScopeProvider.CommitTransaction();
 			
 			return true;
@@ -247,12 +247,12 @@ namespace PersistentData
 		/// <param name="treeID">not used</param>
 		public IPersistable_p clone(bool cloneChildren, int treeID)
 		{
-			// just create a new ColorBarList_P container, which holds its own dictionary
-			ColorBarList_p clone = new ColorBarList_p();
+			// just create a new InkList_p container, which holds its own dictionary
+			InkList_p clone = new InkList_p();
 			
 			foreach (KeyValuePair<int, DataContainer_p> kvPair in this.Inks)
 			{
-				clone.addColorBar(kvPair.Key, kvPair.Value);
+				clone.addInk(kvPair.Key, kvPair.Value);
 			}
 			
 			return clone;

@@ -316,9 +316,9 @@ namespace PersistentData
 			JobList_p clone = new JobList_p();
 			foreach (KeyValuePair<int, DataContainer_p> item in Jobs) {
 				
-				// Each addJob call checks the database and opens its own transaction, so an ID
-				// that already exists there is not copied.
-				clone.addJob(item.Key, item.Value);
+				// The entries go straight into the new list: addJob would check the ids against the
+				// database, where every id of this list already exists.
+				clone.m_jobs.Add(item.Key, item.Value);
 			}
 			return clone;
 		}

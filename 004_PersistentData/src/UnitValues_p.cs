@@ -199,12 +199,13 @@ namespace PersistentData
                         int index = 0;
                         foreach(UnitBoundValues_p curUBV in UnitList)
                         {
-                            // A unit that is the same object in the incoming list ends the update
-                            // here, so a shared unit is never cleared or deleted.
-                            if(Object.ReferenceEquals(persistentVersionOfMe.UnitList[index], curUBV))
+                            // A unit that is the same object at its position in the incoming list
+                            // ends the update here, so a shared unit is never cleared or deleted.
+                            if(index < persistentVersionOfMe.UnitList.Count && Object.ReferenceEquals(persistentVersionOfMe.UnitList[index], curUBV))
                             {
                                 return;
                             }
+                            index++;
                             curUBV.clearAll();
                             curUBV.removeFromDataBase();
                         }

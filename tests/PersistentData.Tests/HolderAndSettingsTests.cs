@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using Base.Services.MessagingService;
 using PersistentData;
+using TestSupport;
 using Xunit;
 
 namespace PersistentData.Tests
@@ -49,19 +51,96 @@ namespace PersistentData.Tests
         }
 
         [Fact]
-        public void ScoringSettingsAreNamedValues()
+        public void ScoringSettingsAreStoredNamedValues()
         {
-            ScoringSettings_p settings = new ScoringSettings_p();
+            Host.Start();
+            MainThread.Run(() =>
+            {
+                ScoringSettings_p settings = (ScoringSettings_p)Host.Node("ScoringSettings").PersistentData;
+                ObjectScopeProvider.BeginTransaction();
+                settings.setEntry("DeltaE", 2.0);
+                settings.setEntry("Density", 0.1);
+                settings.setEntry("DeltaE", 3.0);
+                ObjectScopeProvider.CommitTransaction();
+            });
 
-            settings.setEntry("DeltaE", 2.0);
-            settings.setEntry("Density", 0.1);
-            settings.setEntry("DeltaE", 3.0);
+            Host.Reconnect("LocalConnection");
+            Host.Initialize();
+            MainThread.Run(() =>
+            {
+                ScoringSettings_p settings = (ScoringSettings_p)Host.Node("ScoringSettings").PersistentData;
+                Assert.Equal(2, settings.noOfEntries());
+                Assert.Equal(3.0, settings.getEntry("DeltaE"));
+                Assert.Equal(-1, settings.getEntry("Missing"));
+                Assert.True(settings.checkEntries(new List<string> { "DeltaE", "Density" }));
+                Assert.False(settings.checkEntries(new List<string> { "DeltaE", "Missing" }));
+            });
+        }
 
-            Assert.Equal(2, settings.noOfEntries());
-            Assert.Equal(3.0, settings.getEntry("DeltaE"));
-            Assert.Equal(-1, settings.getEntry("Missing"));
-            Assert.True(settings.checkEntries(new List<string> { "DeltaE", "Density" }));
-            Assert.False(settings.checkEntries(new List<string> { "DeltaE", "Missing" }));
+        [Fact]
+        public void GRAColTargetsAreInitialisedChangedAndReset()
+        {
+            Host.Start();
+            List<object> sent = new List<object>();
+            MessageHandler changed = payload => sent.Add(payload);
+            MessagingManager.AttachMessage("/GRACoL/AutomaticPaperWhite_abChanged", changed);
+            try
+            {
+                MainThread.Run(() =>
+                {
+                    GRAColTargets_p targets = (GRAColTargets_p)Host.Node("GRAColTargets").PersistentData;
+                    targets.init();
+                    targets.setHCTarget("NDMinusPaperCMY", 0.3);
+                    targets.setSCTarget("LWithPaperK", 40);
+                    targets.AutoCalcTargets = true;
+                    targets.AutoCalcTargets = true;
+                });
+            }
+            finally
+            {
+                MessagingManager.DetachMessage("/GRACoL/AutomaticPaperWhite_abChanged", changed);
+            }
+            Assert.Equal(new object[] { true }, sent);
+
+            Host.Reconnect("LocalConnection");
+            Host.Initialize();
+            MainThread.Run(() =>
+            {
+                GRAColTargets_p targets = (GRAColTargets_p)Host.Node("GRAColTargets").PersistentData;
+                Assert.True(targets.AutoCalcTargets);
+                Assert.Equal(0.3, targets.getHCTarget("NDMinusPaperCMY"));
+                Assert.Equal(0.54, targets.getHRTarget("NDMinusPaperCMY"));
+                Assert.Equal(40, targets.getSCTarget("LWithPaperK"));
+                Assert.Equal(-1, targets.getHRTarget("Missing"));
+                Assert.Equal(10, targets.getValueTypes("SC").Count);
+                Assert.Null(targets.getValueTypes("XY"));
+
+                targets.init();
+                Assert.Equal(0.3, targets.getHCTarget("NDMinusPaperCMY"));
+                targets.resetToDefaults();
+                Assert.Equal(0.25, targets.getHCTarget("NDMinusPaperCMY"));
+            });
+            Assert.Equal(new[] { "0.25" }, Host.Rows("SELECT val FROM g_r__cl_trgets_p_m__h_c_values WHERE mapkey = N'NDMinusPaperCMY'"));
+            Assert.Equal(new[] { "39.7" }, Host.Rows("SELECT val FROM g_r__cl_trgets_p_m__s_c_values WHERE mapkey = N'LWithPaperK'"));
+        }
+
+        [Fact]
+        public void ThePassCodeMustFitTheLicence()
+        {
+            Host.Start();
+            List<string> shown = null;
+
+            MainThread.Run(() =>
+            {
+                Assert.Empty(Dialogs.Run(PersistentDataHandler.checkPassCode));
+                ObjectScopeProvider.BeginTransaction();
+                Host.Node("PermissionData").PersistentData.PersistentValue = 2048;
+                ObjectScopeProvider.CommitTransaction();
+                shown = Dialogs.Run(PersistentDataHandler.checkPassCode);
+            });
+
+            Assert.Equal(1, shown.Count);
+            Assert.EndsWith("Failed to get database access permission", shown[0]);
         }
     }
 }

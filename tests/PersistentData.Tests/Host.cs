@@ -61,6 +61,35 @@ namespace PersistentData.Tests
             }
         }
 
+        private static readonly Dictionary<int, DataContainer_p> s_entries = new Dictionary<int, DataContainer_p>();
+
+        /// <summary>
+        /// A new catalogue entry made as the host makes one: a copy of the template under a new
+        /// registered tree id, with the named values set. Gives the tree id; Entry(id) the entry.
+        /// </summary>
+        public static int Entry(string template, string kind, params object[] values)
+        {
+            int id = PersistentDataHandler.getNewDataContainerID();
+            PersistentDataHandler.saveDataContainerID(id, kind);
+            DataContainer_p entry = (DataContainer_p)Node(template).clone(true, id);
+            for (int i = 0; i < values.Length; i += 2)
+            {
+                Set(entry, (string)values[i], values[i + 1]);
+            }
+            s_entries[id] = entry;
+            return id;
+        }
+
+        public static DataContainer_p Entry(int id)
+        {
+            return s_entries[id];
+        }
+
+        public static void Set(DataContainer_p entry, string name, object value)
+        {
+            PersistentDataHandler.getDataNodeByName(name, entry).PersistentData.PersistentValue = value;
+        }
+
         public static DataContainer_p Node(string name)
         {
             return PersistentDataHandler.getDataNodeByName(name);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ICSharpCode.Core;
 using PersistentData;
 using Xunit;
@@ -31,6 +32,76 @@ namespace PersistentData.Tests
             return zone;
         }
 
+        private static ScanMeasurementList_p Side(int job, string side)
+        {
+            return (ScanMeasurementList_p)PersistentDataHandler.getDataNodeByName(side, ((JobList_p)Host.Node("JobList").PersistentData).Jobs[job]).PersistentData;
+        }
+
+        /// <summary>A measurement, on the top side of a new job, of these zones, each under the job's tree id (negated on the bottom side).</summary>
+        private static int StoreJob(params ScanMeasurementZone_p[][] measurements)
+        {
+            int job = 0;
+            MainThread.Run(() =>
+            {
+                job = Host.Entry("JobTemplate", "Job");
+                for (int i = 0; i < measurements.Length; i++)
+                {
+                    bool bottom = i == measurements.Length - 1 && measurements.Length > 2;
+                    ScanMeasurement_p measurement = new ScanMeasurement_p();
+                    measurement.TreeID = bottom ? -job : job;
+                    measurement.MeasuringTime = new DateTime(2024, 5, 1 + i, 9, 0, 0);
+                    foreach (ScanMeasurementZone_p zone in measurements[i])
+                    {
+                        zone.TreeID = measurement.TreeID;
+                        measurement.ZonalMeasurementValues.Add(zone);
+                    }
+                    ((ScanMeasurementList_p)PersistentDataHandler.getDataNodeByName(bottom ? "ScanMeasurementListBottom" : "ScanMeasurementListTop", Host.Entry(job)).PersistentData).addMeasurement(measurement);
+                }
+                ((JobList_p)Host.Node("JobList").PersistentData).addJob(job, Host.Entry(job));
+            });
+            Host.Reconnect("LocalConnection");
+            Host.Initialize();
+            return job;
+        }
+
+        /// <summary>A measurement of the zone stored in a new job and read back in a new scope.</summary>
+        private static ScanMeasurement_p Stored(ScanMeasurementZone_p zone)
+        {
+            Host.Start();
+            int job = StoreJob(new[] { zone });
+            ScanMeasurement_p stored = null;
+            MainThread.Run(() => stored = Side(job, "ScanMeasurementListTop").ScanMeasurements[0]);
+            Assert.NotSame(zone, stored.ZonalMeasurementValues[0]);
+            return stored;
+        }
+
+        [Fact]
+        public void MeasurementsAreRemovedOneByOneOrAllOfASide()
+        {
+            Host.Start();
+            int job = StoreJob(new[] { Zone(new object[] { "SD", 1, false, 1.0 }) }, new[] { Zone(new object[] { "SD", 1, false, 1.1 }) }, new[] { Zone(new object[] { "SD", 1, false, 1.2 }) });
+            MainThread.Run(() =>
+            {
+                ScanMeasurementList_p top = Side(job, "ScanMeasurementListTop");
+                Assert.Equal(1.1, top.ScanMeasurements[1].ZonalMeasurementValues[0].getDensityOfStripNr(1));
+                Assert.Throws<ArgumentOutOfRangeException>(() => top.removeMeasurement(3, true));
+                top.removeMeasurement(1);
+                Side(job, "ScanMeasurementListBottom").deleteAllScanMeasurements(false);
+            });
+
+            Host.Reconnect("LocalConnection");
+            Host.Initialize();
+            MainThread.Run(() =>
+            {
+                Assert.Equal(new[] { new DateTime(2024, 5, 2, 9, 0, 0) }, Side(job, "ScanMeasurementListTop").ScanMeasurements.Select(m => m.MeasuringTime));
+                Assert.Empty(Side(job, "ScanMeasurementListBottom").ScanMeasurements);
+                Assert.Equal(-job, Side(job, "ScanMeasurementListBottom").TreeID);
+            });
+            Assert.Equal(new[] { job + "|1" }, Host.Rows("SELECT m__tree_i_d, COUNT(*) FROM scan_measurement_zone_p GROUP BY m__tree_i_d"));
+            Assert.Equal(new[] { job + "|11" }, Host.Rows("SELECT m__tree_i_d, COUNT(*) FROM double_list_p WHERE m__tree_i_d <> -1 GROUP BY m__tree_i_d"));
+            Assert.Equal(new[] { "1" }, Host.Rows("SELECT COUNT(*) FROM string_list_p_m_list"));
+        }
+
         [Fact]
         public void PatchIndexesSkipEmptyAndRepeatedPatches()
         {
@@ -49,7 +120,7 @@ namespace PersistentData.Tests
                 patches.Add(new object[] { "DP,1," + (i * 5), 3, false, 0.3 });
             }
             patches.Add(new object[] { "SD", 7, false, 1.1 });
-            ScanMeasurementZone_p zone = Zone(patches.ToArray());
+            ScanMeasurementZone_p zone = Stored(Zone(patches.ToArray())).ZonalMeasurementValues[0];
 
             // Patch 20, less two empty patches and three of each four of the eight "GB" repeats.
             Assert.Equal(12, zone.getIndexOfStripNr(7));
@@ -65,13 +136,13 @@ namespace PersistentData.Tests
         [Fact]
         public void ValuesAreReadPerStrip()
         {
-            ScanMeasurementZone_p zone = Zone(
+            ScanMeasurementZone_p zone = Stored(Zone(
                 new object[] { "SD", 4, true, 1.2, 10.0 },
                 new object[] { "SD0", 4, false, 0.70 },
                 new object[] { "SD90", 4, false, 0.72 },
                 new object[] { "CY", 5, false, 0.9 },
                 new object[] { "CM", 5, false, 0.8 },
-                new object[] { "MY", 5, false, 0.85 });
+                new object[] { "MY", 5, false, 0.85 })).ZonalMeasurementValues[0];
 
             Assert.Equal(1.2, zone.getDensityOfStripNr(4));
             Assert.Equal(0, zone.getDensityOfStripNr(99));
@@ -99,13 +170,12 @@ namespace PersistentData.Tests
         [Fact]
         public void DotPercentagesGiveDensityOrSpotColourToneValue()
         {
-            ScanMeasurementZone_p zone = Zone(
+            ScanMeasurement_p measurement = Stored(Zone(
                 new object[] { "SD", 3, false, 1.40, 5.0 },
                 new object[] { "DP,50", 3, false, 0.60, 30.0 },
                 new object[] { "DP,100", 3, false, 1.39, 5.0 },
-                new object[] { "CAL", 0, false, 0.05, 85.0 });
-            ScanMeasurement_p measurement = new ScanMeasurement_p();
-            measurement.ZonalMeasurementValues.Add(zone);
+                new object[] { "CAL", 0, false, 0.05, 85.0 }));
+            ScanMeasurementZone_p zone = measurement.ZonalMeasurementValues[0];
 
             PropertyService.Set("TVIColorimetric", false);
             Assert.Equal(new Dictionary<int, double> { { 50, 0.60 }, { 100, 1.39 } }, zone.getDotPercentagesOfStripNr(3, measurement));

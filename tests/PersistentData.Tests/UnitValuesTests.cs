@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Base.Services.MessagingService;
 using PersistentData;
 using Xunit;
@@ -15,6 +16,116 @@ namespace PersistentData.Tests
             unit.DensityTargets.add(density);
             unit.DotGainMid = 14;
             return unit;
+        }
+
+        private static UnitValues_p JobUnits(int job)
+        {
+            return (UnitValues_p)PersistentDataHandler.getDataNodeByName("JobUnitValues", ((JobList_p)Host.Node("JobList").PersistentData).Jobs[job]).PersistentData;
+        }
+
+        /// <summary>A job with two printing units, each with targets for four zones and the additional unit data.</summary>
+        private static int StoreJob()
+        {
+            int job = 0;
+            MainThread.Run(() =>
+            {
+                job = Host.Entry("JobTemplate", "Job");
+                UnitValues_p units = (UnitValues_p)PersistentDataHandler.getDataNodeByName("JobUnitValues", Host.Entry(job)).PersistentData;
+                for (int i = 0; i < 2; i++)
+                {
+                    UnitBoundValues_p unit = new UnitBoundValues_p();
+                    unit.DensityTargets = new DoubleList_p(new double[4]);
+                    unit.LValueTargets = new DoubleList_p(new double[4]);
+                    unit.TreeID = job;
+                    unit.InkID = i + 1;
+                    unit.TargetDensity = 1.4 + i / 10.0;
+                    unit.TargetL = 50;
+                    unit.generateAdditionalData();
+                    units.UnitList.Add(unit);
+                }
+                ((JobList_p)Host.Node("JobList").PersistentData).addJob(job, Host.Entry(job));
+            });
+            Host.Reconnect("LocalConnection");
+            Host.Initialize();
+            return job;
+        }
+
+        [Fact]
+        public void UnitTargetsAndAdditionalDataAreStoredWithTheJob()
+        {
+            Host.Start();
+            int job = StoreJob();
+
+            MainThread.Run(() =>
+            {
+                UnitValues_p units = JobUnits(job);
+                Assert.Equal(new[] { 1.4, 1.5 }, units.UnitList.Select(u => u.TargetDensity));
+                Assert.Equal(new[] { 1.5, 1.5, 1.5, 1.5 }, units.UnitList[1].DensityTargets.List);
+                Assert.Equal(new[] { 50.0, 50, 50, 50 }, units.UnitList[0].LValueTargets.List);
+                Assert.Equal(job, units.UnitList[0].DensityTargets.TreeID);
+                Assert.Equal("AdditionalUnitData", units.UnitList[1].AdditionalDataContainer.Name);
+                Assert.Equal(job, units.UnitList[1].AdditionalDataContainer.TreeID);
+                units.generateTransientMirror();
+                Assert.False(units.transientDataChanged());
+                units.UnitList[0].TargetDensity = 1.45;
+                Assert.True(units.transientDataChanged());
+            });
+            Assert.Equal(new[] { job + "|2" }, Host.Rows("SELECT m__tree_i_d, COUNT(*) FROM data_container_p WHERE m_name = N'AdditionalUnitData' AND m__tree_i_d > 0 GROUP BY m__tree_i_d"));
+        }
+
+        [Fact]
+        public void UnitsAreReplacedByTheValuesOfAnotherJob()
+        {
+            Host.Start();
+            int job = StoreJob();
+
+            MainThread.Run(() =>
+            {
+                UnitValues_p units = JobUnits(job);
+                UnitBoundValues_p kept = units.UnitList[1];
+                UnitValues_p incoming = new UnitValues_p();
+                incoming.UnitList.Add(Unit(7, 1.3));
+                incoming.UnitList.Add(kept);
+                units.PersistentValue = incoming;
+                ObjectScopeProvider.CommitTransaction();
+                Assert.Equal(new[] { 1.5, 1.5, 1.5, 1.5 }, kept.DensityTargets.List);
+
+                units.PersistentValue = new UnitValues_p();
+                ObjectScopeProvider.CommitTransaction();
+                Assert.Empty(units.UnitList);
+            });
+            Assert.Empty(Host.Rows("SELECT * FROM unit_bound_values_p WHERE m__tree_i_d = " + job));
+            Assert.Empty(Host.Rows("SELECT * FROM unt_vles_p_unit_bound_values_p"));
+        }
+
+        [Fact]
+        public void UnitValuesAreDeletedByTheScopeOrElseBySql()
+        {
+            Host.Start();
+            int job = StoreJob();
+            int other = StoreJob();
+            UnitValues_p fromAnEarlierScope = null;
+            MainThread.Run(() =>
+            {
+                fromAnEarlierScope = JobUnits(other);
+                ObjectScopeProvider.BeginTransaction();
+                Assert.True(JobUnits(job).removeFromDataBase());
+                ObjectScopeProvider.CommitTransaction();
+            });
+            Assert.Empty(Host.Rows("SELECT * FROM unit_values_p WHERE m__tree_i_d = " + job));
+            Assert.Empty(Host.Rows("SELECT * FROM double_list_p WHERE m__tree_i_d = " + job + " AND double_list_p_id IN (SELECT m_dnsty_trgts_double_list_p_id FROM unit_bound_values_p)"));
+
+            Host.Reconnect("LocalConnection");
+            Host.Initialize();
+            MainThread.Run(() =>
+            {
+                // The scope the units were loaded in is gone, so the new one cannot delete them.
+                fromAnEarlierScope.UnitList.ToList().ForEach(u => u.AdditionalDataContainer = null);
+                Assert.True(fromAnEarlierScope.removeFromDataBase());
+            });
+            Assert.Empty(Host.Rows("SELECT * FROM unit_values_p WHERE m__tree_i_d = " + other));
+            Assert.Empty(Host.Rows("SELECT * FROM unit_bound_values_p WHERE m__tree_i_d = " + other));
+            Assert.Equal(new[] { "1" }, Host.Rows("SELECT COUNT(*) FROM unit_values_p"));
         }
 
         [Fact]
