@@ -36,9 +36,9 @@ namespace SqlServerStandIn
         }
     }
 
-    class Batch
+    partial class Batch
     {
-        private static readonly string[] s_controlWords = { "IF", "ELSE", "BEGIN", "END", "DECLARE", "EXEC", "EXECUTE", "DBCC", "PRINT", "COMMIT", "ROLLBACK" };
+        private static readonly string[] s_controlWords = { "IF", "ELSE", "BEGIN", "END", "DECLARE", "EXEC", "EXECUTE", "DBCC", "PRINT", "COMMIT", "ROLLBACK", "BACKUP" };
         private static readonly string[] s_statementWords = { "SELECT", "INSERT", "UPDATE", "DELETE", "CREATE", "ALTER", "DROP", "TRUNCATE", "WITH" };
 
         private readonly Session m_session;
@@ -198,6 +198,14 @@ namespace SqlServerStandIn
             {
                 AlterDatabase(ref position, execute);
             }
+            else if (token.Is("ALTER") && Next(position).Is("TABLE") && SwitchesConstraint(position))
+            {
+                SwitchConstraint(ref position, execute);
+            }
+            else if (token.Is("BACKUP") && Next(position).Is("DATABASE"))
+            {
+                Backup(ref position, execute);
+            }
             else if (token.Is("DROP") && Next(position).Is("DATABASE"))
             {
                 position += 2;
@@ -244,7 +252,7 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>[NOT] EXISTS (query): whether the query gives a row.</summary>
+        /// <summary>[NOT] EXISTS (query): whether the query gives a row; or OBJECT_ID(name) IS [NOT] NULL.</summary>
         private bool Condition(ref int position, bool execute)
         {
             bool negate = false;
@@ -252,6 +260,10 @@ namespace SqlServerStandIn
             {
                 negate = true;
                 position++;
+            }
+            if (m_tokens[position].Is("OBJECT_ID"))
+            {
+                return ObjectIdIsNull(ref position, execute) != negate;
             }
             Expect(ref position, "EXISTS");
             Expect(ref position, "(");
@@ -279,7 +291,9 @@ namespace SqlServerStandIn
                     parameter = m_tokens[position].Text;
                     position += 2;
                 }
-                arguments.Add(new KeyValuePair<string, object>(parameter, Expression(ref position, execute)));
+                // A bare name stands for itself, as in EXECUTE sp_helpdb ExpressoDB.
+                bool bare = m_tokens[position].Kind == Token.Kinds.Word && !m_tokens[position].Is("NULL") && !m_tokens[position].Is("QUOTENAME");
+                arguments.Add(new KeyValuePair<string, object>(parameter, bare ? m_tokens[position++].Text : Expression(ref position, execute)));
                 if (position < m_tokens.Count && m_tokens[position].IsSymbol(","))
                 {
                     position++;
@@ -295,6 +309,16 @@ namespace SqlServerStandIn
         private void Procedure(string name, List<KeyValuePair<string, object>> arguments)
         {
             string procedure = name.Substring(name.LastIndexOf('.') + 1);
+            if (string.Equals(procedure, "sp_executesql", StringComparison.OrdinalIgnoreCase))
+            {
+                ExecuteSql(arguments);
+                return;
+            }
+            if (string.Equals(procedure, "sp_helpdb", StringComparison.OrdinalIgnoreCase))
+            {
+                HelpDatabase(arguments);
+                return;
+            }
             if (!string.Equals(procedure, "sp_addsrvrolemember", StringComparison.OrdinalIgnoreCase))
             {
                 throw new SqlError(2812, 16, "Could not find stored procedure '" + name + "'.");
@@ -495,6 +519,11 @@ namespace SqlServerStandIn
         private void CheckDatabase(ref int position, bool execute)
         {
             position++;
+            if (m_tokens[position].Is("SHRINKDATABASE"))
+            {
+                Shrink(ref position, execute);
+                return;
+            }
             if (!m_tokens[position].Is("CHECKDB"))
             {
                 throw new SqlError(2526, 16, "Incorrect DBCC statement. Check the documentation for the correct DBCC syntax and options.");
@@ -680,7 +709,12 @@ namespace SqlServerStandIn
             {
                 return;
             }
-            ushort command = first == "SELECT" ? Results.Select : first == "INSERT" ? Results.Insert : first == "DELETE" ? Results.Delete : first == "UPDATE" ? Results.Update : (ushort)0;
+            if (first == "DELETE")
+            {
+                CheckedDelete(start, position);
+                return;
+            }
+            ushort command = first == "SELECT" ? Results.Select : first == "INSERT" ? Results.Insert : first == "UPDATE" ? Results.Update : (ushort)0;
             Query(start, position, reader =>
             {
                 if (reader.FieldCount == 0)
@@ -746,6 +780,10 @@ namespace SqlServerStandIn
                     replacement = "temp.sys_" + view;
                     catalog = true;
                 }
+                else if (token.Kind == Token.Kinds.Variable && token.Text.Equals("@@version", StringComparison.OrdinalIgnoreCase))
+                {
+                    replacement = "'" + Version + "'";
+                }
                 else if (token.Kind == Token.Kinds.Variable && !parameters.Contains(token.Text, StringComparer.OrdinalIgnoreCase))
                 {
                     parameters.Add(token.Text);
@@ -792,6 +830,16 @@ namespace SqlServerStandIn
             if (m_tokens[at].Is("master") && Next(at).IsSymbol("."))
             {
                 at += 2;
+                // master..sysdatabases, master.dbo.sysdatabases
+                if (at + 1 < m_tokens.Count && (m_tokens[at].IsSymbol(".") || (m_tokens[at].Is("dbo") && m_tokens[at + 1].IsSymbol("."))))
+                {
+                    at += m_tokens[at].IsSymbol(".") ? 1 : 2;
+                }
+            }
+            if (at < m_tokens.Count && m_tokens[at].Is("sysdatabases"))
+            {
+                skip = at - position;
+                return "sysdatabases";
             }
             if (at + 2 < m_tokens.Count && m_tokens[at].Is("sys") && m_tokens[at + 1].IsSymbol(".")
                 && (m_tokens[at + 2].Is("server_principals") || m_tokens[at + 2].Is("databases")))
@@ -805,7 +853,8 @@ namespace SqlServerStandIn
         /// <summary>Copies the catalog into the connection's temporary views of it.</summary>
         private void RefreshCatalogViews(SqliteConnection connection)
         {
-            Execute(connection, "DROP TABLE IF EXISTS temp.sys_server_principals; DROP TABLE IF EXISTS temp.sys_databases;" +
+            Execute(connection, "DROP TABLE IF EXISTS temp.sys_server_principals; DROP TABLE IF EXISTS temp.sys_databases; DROP TABLE IF EXISTS temp.sys_sysdatabases;" +
+                "CREATE TEMP TABLE sys_sysdatabases (name TEXT COLLATE NOCASE, dbid INTEGER, crdate DATETIME);" +
                 "CREATE TEMP TABLE sys_server_principals (name TEXT COLLATE LOGINNAME, principal_id INTEGER, type TEXT, type_desc TEXT, is_disabled BIT);" +
                 "CREATE TEMP TABLE sys_databases (name TEXT COLLATE NOCASE, database_id INTEGER, state_desc TEXT, user_access_desc TEXT)");
             lock (m_catalog.Lock)
@@ -821,6 +870,8 @@ namespace SqlServerStandIn
                 {
                     Insert(connection, "INSERT INTO temp.sys_databases VALUES (@a, @b, @c, @d)",
                         database.Name, ++id, database.State, database.UserAccess);
+                    Insert(connection, "INSERT INTO temp.sys_sysdatabases VALUES (@a, @b, @c)",
+                        database.Name, id, Column.Text(File.GetCreationTime(m_catalog.DatabaseFile(database))));
                 }
             }
         }

@@ -19,6 +19,8 @@ namespace SqlServerStandIn
         public string State = "ONLINE";
         public string UserAccess = "MULTI_USER";
         public string Script;
+        /// <summary>The foreign keys switched off with ALTER TABLE ... NOCHECK CONSTRAINT, while the stand-in runs.</summary>
+        public readonly HashSet<string> DisabledConstraints = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     }
 
     class LoginEntry

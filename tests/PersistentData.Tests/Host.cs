@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using TestSupport;
 
@@ -45,19 +46,27 @@ namespace PersistentData.Tests
             return SqlStandIn.Query(database, sql);
         }
 
-        /// <summary>Runs a host program with the stand-in's environment; its error output (empty when it succeeds).</summary>
-        public static string Run(string program, params string[] arguments)
+        /// <summary>The host program of the tests, tests/PersistentDataHost, built beside them.</summary>
+        public static string Program
         {
-            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + program + "\" " + string.Join(" ", arguments.Select(a => "\"" + a + "\"")))
+            get { return Path.GetFullPath(Path.Combine(SqlStandIn.Folder, "..", "..", "tests", "PersistentDataHost", "bin", "Debug", "net48", "PersistentDataHost.exe")); }
+        }
+
+        /// <summary>Runs the host program with the stand-in's environment; what it writes, with its errors when it fails.</summary>
+        public static string Run(params string[] arguments)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Program + "\" " + string.Join(" ", arguments.Select(a => "\"" + a + "\"")))
             {
                 UseShellExecute = false,
+                RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
             using (Process process = Process.Start(start))
             {
-                string error = process.StandardError.ReadToEnd();
+                System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
-                return error;
+                return process.ExitCode == 0 ? output : output + error.Result;
             }
         }
 

@@ -263,13 +263,12 @@ namespace PersistentData.Tests
         {
             Host.StartServer("ExpressoDB");
             string root = Path.GetFullPath(Path.Combine(SqlStandIn.Folder, "..", ".."));
-            string host = Path.Combine(root, "tests", "PersistentDataHost");
             foreach (string folder in new[] { "TargetSets", "ColorBars", "ColorBooks", "Inks" })
             {
-                Directory.CreateDirectory(Path.Combine(host, "RequiredData", folder));
+                Directory.CreateDirectory(Path.Combine(root, "tests", "PersistentDataHost", "RequiredData", folder));
             }
 
-            Assert.Equal("", Host.Run(Path.Combine(host, "bin", "Debug", "net48", "PersistentDataHost.exe"), "UpdateSchema", @"Data Source=localhost\sqlexpress; Initial Catalog=ExpressoDemoDB; Integrated Security=true"));
+            Assert.Equal("", Host.Run("UpdateSchema", @"Data Source=localhost\sqlexpress; Initial Catalog=ExpressoDemoDB; Integrated Security=true"));
 
             string script = File.ReadAllText(Path.Combine(root, Host.Script));
             List<string> tables = Regex.Matches(script, @"CREATE TABLE \[(\w+)\]").Cast<Match>().Select(m => m.Groups[1].Value).ToList();

@@ -3,10 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
-using Xunit;
-
-// Windows Forms tests share one UI thread: no two test classes run at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace TestSupport
 {
