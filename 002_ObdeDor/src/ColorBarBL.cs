@@ -4,7 +4,6 @@ using System.Net;
 using PersistentData;
 using PersistentDataAccess;
 using ObdeDor.TKExPressoServer;
-using ZalterixReport;
 
 namespace ObdeDor
 {

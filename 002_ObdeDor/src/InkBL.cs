@@ -5,7 +5,6 @@ using System.Drawing;
 using PersistentData;
 using PersistentDataAccess;
 using ObdeDor.TKExPressoServer;
-using ZalterixReport;
 
 namespace ObdeDor
 {

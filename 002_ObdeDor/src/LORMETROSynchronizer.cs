@@ -2,20 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Web.Services;
-using Base.Data.SqlProvider.DataAccess;
 using PersistentDataAccess;
-using PersistentDataAccess.ColorLibrary;
 using Base;
 using Base.Services.MessagingService;
 using PersistentData;
 
 using ObdeDor.TKExPressoServer;
 using System.Collections;
-using PersistentData.ColorLibrary;
 
 using System.Xml.Serialization;
-using Wthl = ZalterixReport.WhiteTileHoleLoc;
-using Hl = ZalterixReport.HoleLocation2;
 
 namespace ObdeDor
 {
@@ -76,28 +71,26 @@ namespace ObdeDor
         }
 
         /// <summary>
-        /// Only the two ink list messages, the target set message and their full-sync handlers
-        /// match what AttachToMessages registered. The other detaches name per-record handlers, so
-        /// the full-sync handlers attached for those messages stay attached.
+        /// Detaches the full-sync handlers from every message that AttachToMessages registered.
         /// </summary>
         public void DetachFromMessages()
         {
             // Ink
             MessagingManager.DetachMessage("/Inks/InkListChanged", OnSyncCompleteInkList);
             MessagingManager.DetachMessage("/Inks/DataImportFinished", OnSyncCompleteInkList);
-            MessagingManager.DetachMessage("/Inks/InkCreated", OnInkCreated);
-            MessagingManager.DetachMessage("/Inks/InkUpdated", OnInkUpdated);
-            MessagingManager.DetachMessage("/Inks/InkDeleted", OnInkDeleted);
+            MessagingManager.DetachMessage("/Inks/InkCreated", OnSyncCompleteInkList);
+            MessagingManager.DetachMessage("/Inks/InkUpdated", OnSyncCompleteInkList);
+            MessagingManager.DetachMessage("/Inks/InkDeleted", OnSyncCompleteInkList);
 
             // Press
-            MessagingManager.DetachMessage("/Press/Added", OnPressCreated);
-            MessagingManager.DetachMessage("/Press/Changed", OnPressUpdated);
-            MessagingManager.DetachMessage("/Press/Removed", OnPressDeleted);
+            MessagingManager.DetachMessage("/Press/Added", OnSyncCompletePressList);
+            MessagingManager.DetachMessage("/Press/Changed", OnSyncCompletePressList);
+            MessagingManager.DetachMessage("/Press/Removed", OnSyncCompletePressList);
 
             // ColorBar
-            MessagingManager.DetachMessage("/ColorBar/Added", OnColorBarCreated);
-            MessagingManager.DetachMessage("/ColorBar/Changed", OnColorBarUpdated);
-            MessagingManager.DetachMessage("/ColorBar/Removed", OnColorBarDeleted);
+            MessagingManager.DetachMessage("/ColorBar/Added", OnSyncCompleteColorBarList);
+            MessagingManager.DetachMessage("/ColorBar/Changed", OnSyncCompleteColorBarList);
+            MessagingManager.DetachMessage("/ColorBar/Removed", OnSyncCompleteColorBarList);
 
             // TargetSet
             MessagingManager.DetachMessage("/TargetTolerance/DataChanged", OnSyncCompleteTargetSetList);

@@ -6,23 +6,18 @@ using System.Xml;
 using System.Xml.Serialization;
 using PersistentData;
 
-using Wthl = ZalterixReport.WhiteTileHoleLoc;
-using Hl = ZalterixReport.HoleLocation2;
-
 namespace ObdeDor
 {
     public static class TSHelper
     {
         /// <summary>
-        /// Throws InvalidCastException unless list.List is an ArrayList made up only of doubles. An
-        /// empty list serializes to an empty array element.
+        /// An empty list serializes to an empty array element.
         /// </summary>
         public static string DoubleListToXml(DoubleList_p list)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(double[]));
 
-            System.Collections.ArrayList tmp = (System.Collections.ArrayList)list.List;
-            Double[] buff = (Double[])tmp.ToArray(typeof(double));
+            Double[] buff = list.ListToArray;
 
             StringBuilder sb = new StringBuilder();
             XmlWriterSettings ws = new XmlWriterSettings();

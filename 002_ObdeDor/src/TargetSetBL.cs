@@ -423,9 +423,9 @@ namespace ObdeDor
                         
                         if (t["DotGainTable"] != null && t["DotGainTableValues"] != null && t["DotGainTableTolerances"] != null)
                         {
-                            double[] entries = (double[])((PersistentData.DoubleList_p)t["DotGainTable"]).List;
-                            double[] values = (double[])((PersistentData.DoubleList_p)t["DotGainTableValues"]).List;
-                            double[] tolerances = (double[])((PersistentData.DoubleList_p)t["DotGainTableTolerances"]).List;
+                            double[] entries = ((PersistentData.DoubleList_p)t["DotGainTable"]).ListToArray;
+                            double[] values = ((PersistentData.DoubleList_p)t["DotGainTableValues"]).ListToArray;
+                            double[] tolerances = ((PersistentData.DoubleList_p)t["DotGainTableTolerances"]).ListToArray;
 
                             // Rows run only to the shortest of the three lists. For example,
                             // lengths 5, 5 and 3 write 3 DotGain rows.

@@ -314,6 +314,25 @@ namespace SqlServerStandIn
                         int days = bytes[timeLength] | (bytes[timeLength + 1] << 8) | (bytes[timeLength + 2] << 16);
                         return Text(new DateTime(1, 1, 1).AddDays(days).Add(time));
                     }
+                case 0x22:
+                case 0x23:
+                case 0x63:
+                    {
+                        // image, text, ntext (SqlClient's type for strings over 4000 characters):
+                        // the longest length, a collation for text, then the length and the bytes.
+                        reader.Int32();
+                        if (type != 0x22)
+                        {
+                            reader.Bytes(5);
+                        }
+                        int length = reader.Int32();
+                        if (length == -1)
+                        {
+                            return null;
+                        }
+                        byte[] bytes = reader.Bytes(length);
+                        return type == 0x63 ? Encoding.Unicode.GetString(bytes) : type == 0x23 ? (object)Encoding.Default.GetString(bytes) : bytes;
+                    }
                 case 0xA5:
                 case 0xAD:
                 case 0xA7:

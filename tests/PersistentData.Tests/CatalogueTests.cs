@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using PersistentData;
+using TestSupport;
 using Xunit;
 
 namespace PersistentData.Tests

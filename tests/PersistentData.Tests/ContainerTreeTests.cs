@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PersistentData;
+using TestSupport;
 using Xunit;
 
 namespace PersistentData.Tests

@@ -139,8 +139,7 @@ namespace PersistentData.Tests
                 shown = Dialogs.Run(PersistentDataHandler.checkPassCode);
             });
 
-            Assert.Equal(1, shown.Count);
-            Assert.EndsWith("Failed to get database access permission", shown[0]);
+            Assert.EndsWith("Failed to get database access permission", Assert.Single(shown));
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ICSharpCode.Core;
 using PersistentData;
+using TestSupport;
 using Xunit;
 using Zalterix.ColorLibrary;
 

@@ -40,7 +40,7 @@ namespace PersistentData.Tests
                 Assert.IsType<ScanMeasurementList_p>(Host.Node("ScanMeasurementListTop").PersistentData);
             });
             Assert.Equal(new[] { "1024" }, Host.Rows("SELECT h.m_int FROM data_container_p c INNER JOIN persistent_data_holder_p h ON c.m_persistent_data_id = h.persistent_data_holder_p_id WHERE c.m_name = N'PermissionData'"));
-            Assert.Equal(new[] { "38" }, Host.Rows(Containers));
+            Assert.Equal(new[] { "42" }, Host.Rows(Containers));
         }
 
         [Fact]
@@ -62,7 +62,7 @@ namespace PersistentData.Tests
                 Assert.Null(Host.Node("Nothing"));
                 Assert.Equal(1024, Value("PermissionData"));
             });
-            Assert.Equal(new[] { "38" }, Host.Rows(Containers));
+            Assert.Equal(new[] { "42" }, Host.Rows(Containers));
         }
 
         [Fact]
@@ -78,7 +78,7 @@ namespace PersistentData.Tests
                 Assert.False(PersistentDataHandler.deleteItemFromDB("InkGuid", null));
             });
             Assert.Equal(new[] { "" }, Host.Rows("SELECT m_persistent_data_id FROM data_container_p WHERE m_name = N'InkGuid'"));
-            Assert.Equal(new[] { "18" }, Host.Rows("SELECT COUNT(*) FROM persistent_data_holder_p"));
+            Assert.Equal(new[] { "22" }, Host.Rows("SELECT COUNT(*) FROM persistent_data_holder_p"));
         }
 
         [Fact]
@@ -204,8 +204,8 @@ namespace PersistentData.Tests
                 Host.Add(PersistentDataHandler.PersistentDataRoot, "DemoOnly", 1);
                 ObjectScopeProvider.CommitTransaction();
             });
-            Assert.Equal(new[] { "39" }, Host.Rows(Containers, "ExpressoDemoDB"));
-            Assert.Equal(new[] { "38" }, Host.Rows(Containers));
+            Assert.Equal(new[] { "43" }, Host.Rows(Containers, "ExpressoDemoDB"));
+            Assert.Equal(new[] { "42" }, Host.Rows(Containers));
         }
 
         [Fact]
@@ -242,7 +242,7 @@ namespace PersistentData.Tests
 
             using (DBConnection context = new DBConnection("LocalConnection"))
             {
-                Assert.Equal(38, context.DataContainer_ps.Count());
+                Assert.Equal(42, context.DataContainer_ps.Count());
                 DataContainer_p permission = context.DataContainer_ps.Single(c => c.Name == "PermissionData");
                 Assert.Equal(1024, permission.PersistentData.PersistentValue);
                 int id = int.Parse(Host.Rows("SELECT data_container_p_id FROM data_container_p WHERE m_name = N'PermissionData'")[0]);
@@ -254,7 +254,7 @@ namespace PersistentData.Tests
                 context.ClearChanges();
                 context.SaveChanges();
             }
-            Assert.Equal(new[] { "39" }, Host.Rows(Containers));
+            Assert.Equal(new[] { "43" }, Host.Rows(Containers));
             Assert.Single(Host.Rows("SELECT * FROM data_container_p WHERE m_name = N'PermissionData'"));
         }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using Base.Services.MessagingService;
 using ICSharpCode.Core;
 using PersistentData;
+using TestSupport;
 using Xunit;
 
 namespace PersistentData.Tests

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Base.Services.MessagingService;
 using PersistentData;
+using TestSupport;
 using Xunit;
 
 namespace PersistentData.Tests

@@ -2,13 +2,13 @@ using System;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 
-namespace PersistentData.Tests
+namespace TestSupport
 {
     /// <summary>
     /// Runs test code on a thread named "main", as the host names its UI thread: the persistent
     /// data layer gives every other thread a database scope of its own.
     /// </summary>
-    internal static class MainThread
+    public static class MainThread
     {
         public static void Run(Action action)
         {
