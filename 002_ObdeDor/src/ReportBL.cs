@@ -201,8 +201,8 @@ namespace ObdeDor
 							if (!double.IsNaN(L_values[i]))
 							{
 								xmlwriter.WriteAttributeString("Mean", L_values[i].ToString(new CultureInfo("en-US").NumberFormat));
-								xmlwriter.WriteAttributeString("Max", L_StructureValues[i][0].ToString(new CultureInfo("en-US").NumberFormat));
-								xmlwriter.WriteAttributeString("Min", L_StructureValues[i][1].ToString(new CultureInfo("en-US").NumberFormat));
+								xmlwriter.WriteAttributeString("Max", L_StructureValues[i][1].ToString(new CultureInfo("en-US").NumberFormat));
+								xmlwriter.WriteAttributeString("Min", L_StructureValues[i][0].ToString(new CultureInfo("en-US").NumberFormat));
 							} else {
 								xmlwriter.WriteAttributeString("Mean", "---");
 								xmlwriter.WriteAttributeString("Max", "---");
@@ -213,8 +213,8 @@ namespace ObdeDor
 							if (!double.IsNaN(a_values[i]))
 							{
 								xmlwriter.WriteAttributeString("Mean", a_values[i].ToString(new CultureInfo("en-US").NumberFormat));
-								xmlwriter.WriteAttributeString("Max", a_StructureValues[i][0].ToString(new CultureInfo("en-US").NumberFormat));
-								xmlwriter.WriteAttributeString("Min", a_StructureValues[i][1].ToString(new CultureInfo("en-US").NumberFormat));
+								xmlwriter.WriteAttributeString("Max", a_StructureValues[i][1].ToString(new CultureInfo("en-US").NumberFormat));
+								xmlwriter.WriteAttributeString("Min", a_StructureValues[i][0].ToString(new CultureInfo("en-US").NumberFormat));
 							} else {
 								xmlwriter.WriteAttributeString("Mean", "---");
 								xmlwriter.WriteAttributeString("Max", "---");
@@ -225,8 +225,8 @@ namespace ObdeDor
 							if (!double.IsNaN(b_values[i]))
 							{
 								xmlwriter.WriteAttributeString("Mean", b_values[i].ToString(new CultureInfo("en-US").NumberFormat));
-								xmlwriter.WriteAttributeString("Max", b_StructureValues[i][0].ToString(new CultureInfo("en-US").NumberFormat));
-								xmlwriter.WriteAttributeString("Min", b_StructureValues[i][1].ToString(new CultureInfo("en-US").NumberFormat));
+								xmlwriter.WriteAttributeString("Max", b_StructureValues[i][1].ToString(new CultureInfo("en-US").NumberFormat));
+								xmlwriter.WriteAttributeString("Min", b_StructureValues[i][0].ToString(new CultureInfo("en-US").NumberFormat));
 							} else {
 								xmlwriter.WriteAttributeString("Mean", "---");
 								xmlwriter.WriteAttributeString("Max", "---");
@@ -867,13 +867,13 @@ namespace ObdeDor
 						}
 						if (dotGainStructureValues[dotpercentage][index] != null && dotGainStructureValues[dotpercentage][index][strip] != null)
 						{
-							xmlwriter.WriteAttributeString("Max", dotGainStructureValues[dotpercentage][index][strip][0].ToString(new CultureInfo("en-US").NumberFormat));
+							xmlwriter.WriteAttributeString("Max", dotGainStructureValues[dotpercentage][index][strip][1].ToString(new CultureInfo("en-US").NumberFormat));
 						} else {
 							xmlwriter.WriteAttributeString("Max", "---");
 						}
 						if (dotGainStructureValues[dotpercentage][index] != null && dotGainStructureValues[dotpercentage][index][strip] != null)
 						{
-							xmlwriter.WriteAttributeString("Min", dotGainStructureValues[dotpercentage][index][strip][1].ToString(new CultureInfo("en-US").NumberFormat));
+							xmlwriter.WriteAttributeString("Min", dotGainStructureValues[dotpercentage][index][strip][0].ToString(new CultureInfo("en-US").NumberFormat));
 						} else {
 							xmlwriter.WriteAttributeString("Min", "---");
 						}

@@ -75,6 +75,13 @@ namespace PersistentDataAccess
             colorBar.Name = name;
             DataItem.Store(colorBar, ColorBars.ColorBars, "ColorBar", ColorBars.addColorBar);
         }
+
+        /// <summary>Whether the colour bar of the name has slur and doubling patches (SD0, SD90).</summary>
+        public static bool colorBarHasSlurDoubling(string colorBarName)
+        {
+            ColorBar colorBar = getColorBarList().FirstOrDefault(c => c.Name == colorBarName);
+            return colorBar != null && colorBar.Patches.List.Any(p => p.StartsWith("SD0") || p.StartsWith("SD90"));
+        }
     }
 
     /// <summary>The local target sets.</summary>

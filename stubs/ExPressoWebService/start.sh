@@ -12,7 +12,7 @@ here=$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)
 export EXPRESSO_WEBSERVICE_STATE=${EXPRESSO_WEBSERVICE_STATE:-$(cd "$here/../.." && pwd)/.stand-ins/webservice}
 export EXPRESSO_WEBSERVICE_DATA=${EXPRESSO_WEBSERVICE_DATA:-$EXPRESSO_WEBSERVICE_STATE/data}
 export EXPRESSO_WEBSERVICE_PORT=${EXPRESSO_WEBSERVICE_PORT:-18080}
-mkdir -p "$EXPRESSO_WEBSERVICE_DATA"
+mkdir -p "$EXPRESSO_WEBSERVICE_STATE" "$EXPRESSO_WEBSERVICE_DATA"
 pidfile=$EXPRESSO_WEBSERVICE_STATE/service.pid
 
 running() { [ -f "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }

@@ -34,13 +34,13 @@ namespace ObdeDor.Tests
             PersistentDataHandler.DataContainerIDList = null;
             Main(() => new PersistentDataHandler().initialize(true));
 
-            string state = Path.Combine(Path.GetTempPath(), "webservice-standin-tests");
+            string data = Path.Combine(Path.GetTempPath(), "webservice-standin-tests");
             Script("stop.sh");
-            if (Directory.Exists(state))
+            if (Directory.Exists(data))
             {
-                Directory.Delete(state, true);
+                Directory.Delete(data, true);
             }
-            Environment.SetEnvironmentVariable("EXPRESSO_WEBSERVICE_STATE", state);
+            Environment.SetEnvironmentVariable("EXPRESSO_WEBSERVICE_DATA", data);
             Script("start.sh");
             Settings(url, workstation);
         }
