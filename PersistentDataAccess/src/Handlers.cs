@@ -76,10 +76,17 @@ namespace PersistentDataAccess
             DataItem.Store(colorBar, ColorBars.ColorBars, "ColorBar", ColorBars.addColorBar);
         }
 
+        /// <summary>The colour bar of the name; null when there is none.</summary>
+        internal static ColorBar loadColorBarByName(string colorBarName)
+        {
+            DataContainer_p container = ColorBars.getByID(ColorBars.getIDofName(colorBarName));
+            return container == null ? null : new ColorBar(container);
+        }
+
         /// <summary>Whether the colour bar of the name has slur and doubling patches (SD0, SD90).</summary>
         public static bool colorBarHasSlurDoubling(string colorBarName)
         {
-            ColorBar colorBar = getColorBarList().FirstOrDefault(c => c.Name == colorBarName);
+            ColorBar colorBar = loadColorBarByName(colorBarName);
             return colorBar != null && colorBar.Patches.List.Any(p => p.StartsWith("SD0") || p.StartsWith("SD90"));
         }
     }

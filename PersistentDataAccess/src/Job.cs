@@ -1,4 +1,3 @@
-using System.Linq;
 using PersistentData;
 
 namespace PersistentDataAccess
@@ -51,7 +50,7 @@ namespace PersistentDataAccess
             get
             {
                 string name = Get<string>(m_activeSide == (int)Side.Top ? "ColorBarTop" : "ColorBarBottom", null);
-                ColorBar colorBar = ColorBarHandler.getColorBarList().FirstOrDefault(c => c.Name == name);
+                ColorBar colorBar = ColorBarHandler.loadColorBarByName(name);
                 if (colorBar == null)
                 {
                     colorBar = new ColorBar();

@@ -85,8 +85,18 @@ namespace PersistentDataAccess
         /// <summary>The target density of the unit printing the ink: the solid's (percentage 0); NaN for no such unit.</summary>
         public static double getTargetDensity(string inkIdentifier, int percentage)
         {
-            UnitBoundValues_p unit = JobHandler.LoadedJob.Units.UnitList.FirstOrDefault(u => InkHandler.loadInk(u.InkID) != null && InkHandler.loadInk(u.InkID).Identifier == inkIdentifier);
+            UnitBoundValues_p unit = UnitOfInk(JobHandler.LoadedJob, inkIdentifier);
             return unit == null || percentage != 0 ? double.NaN : unit.TargetDensity;
+        }
+
+        /// <summary>The job's unit printing the ink of the identifier, null when none does.</summary>
+        public static UnitBoundValues_p UnitOfInk(Job job, string inkIdentifier)
+        {
+            return job.Units.UnitList.FirstOrDefault(u =>
+            {
+                Ink ink = InkHandler.loadInk(u.InkID);
+                return ink != null && ink.Identifier == inkIdentifier;
+            });
         }
     }
 }

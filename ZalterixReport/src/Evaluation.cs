@@ -19,11 +19,14 @@ namespace ZalterixReport
     {
         protected Job m_job;
         protected Job.Side m_side;
+        /// <summary>The dot percentages the side's tints are measured at.</summary>
+        protected List<int> m_dotPercentages;
 
         protected Evaluation(Job job, Job.Side side)
         {
             m_job = job;
             m_side = side;
+            m_dotPercentages = DotPercentages(job, side);
         }
 
         protected IList<ScanMeasurement_p> Measurements
@@ -102,7 +105,7 @@ namespace ZalterixReport
         }
 
         /// <summary>The density of the zone's paper patch (CAL), 0 when it has none.</summary>
-        private static double PaperDensity(ScanMeasurementZone_p zone)
+        protected static double PaperDensity(ScanMeasurementZone_p zone)
         {
             int paper = zone.SpecialFields.List.IndexOf("CAL");
             return paper < 0 ? 0 : zone.DensityValues.List[paper];
@@ -178,7 +181,7 @@ namespace ZalterixReport
         /// <summary>The unit printing the ink of the identifier, null when none does.</summary>
         protected UnitBoundValues_p UnitOf(string inkIdentifier)
         {
-            return Units.FirstOrDefault(u => InkHandler.loadInk(u.InkID) != null && InkHandler.loadInk(u.InkID).Identifier == inkIdentifier);
+            return PressUnitDataHandler.UnitOfInk(m_job, inkIdentifier);
         }
     }
 }

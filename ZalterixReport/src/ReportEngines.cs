@@ -103,7 +103,7 @@ namespace ZalterixReport
 
             private ArrayList TonalValues(ScanMeasurement_p measurement)
             {
-                List<int> percentages = DotPercentages(m_job, m_side);
+                List<int> percentages = m_dotPercentages;
                 ArrayList set = ResultSet();
                 Dictionary<int, double>[] means = new Dictionary<int, double>[s_inks.Length];
                 for (int i = 0; i < s_inks.Length; i++)
@@ -248,7 +248,7 @@ namespace ZalterixReport
                 int strip = unit.ColorbarStripNumber;
                 Dictionary<int, List<double>> increases = ToneValueIncreases(measurement, strip);
                 Dictionary<int, List<double>> okSheet = OKSheet == null ? null : ToneValueIncreases(OKSheet, strip);
-                Dictionary<int, double> tolerances = DotPercentages(m_job, m_side).ToDictionary(p => p, p => PressUnitDataHandler.TargetDotGain(unit, p, true));
+                Dictionary<int, double> tolerances = m_dotPercentages.ToDictionary(p => p, p => PressUnitDataHandler.TargetDotGain(unit, p, true));
                 Dictionary<int, List<double>> deviations = increases.ToDictionary(e => e.Key, e => e.Value.Select(v => v - (okSheet == null
                     ? PressUnitDataHandler.TargetDotGain(unit, e.Key, false)
                     : okSheet.ContainsKey(e.Key) ? Mean(okSheet[e.Key]) : double.NaN)).ToList());
@@ -276,8 +276,7 @@ namespace ZalterixReport
                 int strip = unit.ColorbarStripNumber;
                 List<double> contrasts = PerZone(measurement, strip, z =>
                 {
-                    int paper = z.SpecialFields.List.IndexOf("CAL");
-                    double paperDensity = paper < 0 ? 0 : z.DensityValues.List[paper];
+                    double paperDensity = PaperDensity(z);
                     double solid = Density(z, strip) - paperDensity;
                     for (int i = 0; i < z.StripNumbers.List.Count; i++)
                     {
