@@ -1,7 +1,8 @@
 // Part of the SQL Server stand-in (see Program.cs): the statements that administer a database:
 // BACKUP DATABASE, DBCC SHRINKDATABASE, sp_helpdb, sp_executesql, OBJECT_ID, @@version, and the
 // foreign keys, which a DELETE must not break (error 547) unless ALTER TABLE ... NOCHECK
-// CONSTRAINT has switched them off.
+// CONSTRAINT has switched them off; and the ALTER TABLE forms that SQLite carries out only by
+// making the table anew (DROP CONSTRAINT, ALTER COLUMN, ADD CONSTRAINT ... PRIMARY KEY).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -113,14 +114,21 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>Whether ALTER TABLE name [WITH CHECK|NOCHECK] CHECK|NOCHECK CONSTRAINT follows.</summary>
-        private bool SwitchesConstraint(int position)
+        /// <summary>The position after ALTER TABLE name.</summary>
+        private int AfterTableName(int position)
         {
             int at = position + 2;
             while (at < m_tokens.Count && (m_tokens[at].IsSymbol(".") || (m_tokens[at].Kind == Token.Kinds.Word && (m_tokens[at - 1].IsSymbol(".") || at == position + 2))))
             {
                 at++;
             }
+            return at;
+        }
+
+        /// <summary>Whether ALTER TABLE name [WITH CHECK|NOCHECK] CHECK|NOCHECK CONSTRAINT follows.</summary>
+        private bool SwitchesConstraint(int position)
+        {
+            int at = AfterTableName(position);
             if (at < m_tokens.Count && m_tokens[at].Is("WITH"))
             {
                 at += 2;
@@ -164,6 +172,136 @@ namespace SqlServerStandIn
                         m_session.Database.DisabledConstraints.Add(key.Name);
                     }
                 }
+            }
+            m_results.Done(0, -1);
+        }
+
+        /// <summary>Whether ALTER TABLE name DROP CONSTRAINT, ALTER COLUMN or ADD CONSTRAINT name PRIMARY KEY follows.</summary>
+        private bool RebuildsTable(int position)
+        {
+            int at = AfterTableName(position);
+            return at < m_tokens.Count && ((m_tokens[at].Is("DROP") && Next(at).Is("CONSTRAINT")) || (m_tokens[at].Is("ALTER") && Next(at).Is("COLUMN"))
+                || (m_tokens[at].Is("ADD") && Next(at).Is("CONSTRAINT") && Next(at + 2).Is("PRIMARY")));
+        }
+
+        /// <summary>
+        /// ALTER TABLE name DROP CONSTRAINT name | ALTER COLUMN name type [[NOT] NULL] | ADD
+        /// CONSTRAINT name PRIMARY KEY (columns). SQLite changes none of these in place, so the
+        /// table is made anew from its changed definition and its rows are copied into it.
+        /// </summary>
+        private void RebuildTable(ref int position, bool execute)
+        {
+            position += 2;
+            string table = Name(ref position);
+            table = table.Substring(table.LastIndexOf('.') + 1);
+            string action = m_tokens[position].Text.ToUpperInvariant();
+            position += 2;
+            int start = position;
+            string name = Name(ref position);
+            if (action == "ALTER")
+            {
+                position++;
+                if (position < m_tokens.Count && m_tokens[position].IsSymbol("("))
+                {
+                    position = Closing(position) + 1;
+                }
+                position += position < m_tokens.Count && m_tokens[position].Is("NOT") ? 1 : 0;
+                position += position < m_tokens.Count && m_tokens[position].Is("NULL") ? 1 : 0;
+            }
+            else if (action == "ADD")
+            {
+                Expect(ref position, "PRIMARY");
+                Expect(ref position, "KEY");
+                position = Closing(position) + 1;
+                start--;
+            }
+            if (!execute)
+            {
+                return;
+            }
+            // The definition's columns and constraints, split at its top-level commas.
+            SqliteConnection connection = m_session.Sqlite;
+            string stored = null;
+            string sql = null;
+            using (SqliteCommand command = new SqliteCommand("SELECT name, sql FROM sqlite_master WHERE type = 'table' AND name = @name COLLATE NOCASE", connection))
+            {
+                command.Parameters.AddWithValue("@name", table);
+                using (SqliteDataReader reader = command.ExecuteReader())
+                {
+                    if (reader.Read())
+                    {
+                        stored = reader.GetString(0);
+                        sql = reader.GetString(1);
+                    }
+                }
+            }
+            if (sql == null)
+            {
+                throw new SqlError(4902, 16, "Cannot find the object \"" + table + "\" because it does not exist or you do not have permissions.");
+            }
+            List<Token> tokens = Tokenize(sql);
+            List<List<Token>> items = new List<List<Token>> { new List<Token>() };
+            int depth = 0;
+            for (int i = tokens.FindIndex(t => t.IsSymbol("(")) + 1; i < tokens.Count && !(tokens[i].IsSymbol(")") && depth == 0); i++)
+            {
+                depth += tokens[i].IsSymbol("(") ? 1 : tokens[i].IsSymbol(")") ? -1 : 0;
+                if (depth == 0 && tokens[i].IsSymbol(","))
+                {
+                    items.Add(new List<Token>());
+                }
+                else
+                {
+                    items[items.Count - 1].Add(tokens[i]);
+                }
+            }
+            Func<List<Token>, bool> isColumn = item => !new[] { "CONSTRAINT", "PRIMARY", "FOREIGN", "UNIQUE", "CHECK" }.Any(item[0].Is);
+            List<string> definitions = items.Select(item => sql.Substring(item[0].Start, item[item.Count - 1].End - item[0].Start)).ToList();
+            string definition = m_sql.Substring(m_tokens[start].Start, m_tokens[position - 1].End - m_tokens[start].Start);
+            int index = items.FindIndex(item => action == "ALTER" ? isColumn(item) && string.Equals(item[0].Text, name, StringComparison.OrdinalIgnoreCase)
+                : item[0].Is("CONSTRAINT") && string.Equals(item[1].Text, name, StringComparison.OrdinalIgnoreCase));
+            if (action == "DROP")
+            {
+                if (index < 0)
+                {
+                    throw new SqlError(3728, 16, "'" + name + "' is not a constraint.");
+                }
+                definitions.RemoveAt(index);
+            }
+            else if (action == "ALTER")
+            {
+                if (index < 0)
+                {
+                    throw new SqlError(4924, 16, "ALTER TABLE ALTER COLUMN failed because column '" + name + "' does not exist in table '" + table + "'.");
+                }
+                List<Token> dependent = items.FirstOrDefault(item => item[0].Is("CONSTRAINT") && item.Skip(2).Any(t => t.Kind == Token.Kinds.Word && string.Equals(t.Text, name, StringComparison.OrdinalIgnoreCase)));
+                if (dependent != null)
+                {
+                    throw new SqlError(5074, 16, "The object '" + dependent[1].Text + "' is dependent on column '" + name + "'.");
+                }
+                definitions[index] = definition;
+            }
+            else
+            {
+                if (items.Any(item => item.Any(t => t.Is("PRIMARY"))))
+                {
+                    throw new SqlError(1779, 16, "Table '" + table + "' already has a primary key defined on it.");
+                }
+                definitions.Add(definition);
+            }
+            string quoted = "\"" + stored.Replace("\"", "\"\"") + "\"";
+            string rebuilt = "\"" + stored.Replace("\"", "\"\"") + "_rebuilt\"";
+            string columns = string.Join(", ", items.Where(isColumn).Select(item => "\"" + item[0].Text.Replace("\"", "\"\"") + "\""));
+            Execute(connection, "SAVEPOINT alter_table");
+            try
+            {
+                Execute(connection, "CREATE TABLE " + rebuilt + " (" + string.Join(", ", definitions) + "); INSERT INTO " + rebuilt + " (" + columns + ") SELECT " + columns + " FROM " + quoted +
+                    "; DROP TABLE " + quoted + "; ALTER TABLE " + rebuilt + " RENAME TO " + quoted);
+                Execute(connection, "RELEASE alter_table");
+            }
+            catch (SqliteException error)
+            {
+                Execute(connection, "ROLLBACK TO alter_table; RELEASE alter_table");
+                throw Translate(error);
             }
             m_results.Done(0, -1);
         }

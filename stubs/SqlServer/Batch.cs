@@ -202,6 +202,10 @@ namespace SqlServerStandIn
             {
                 SwitchConstraint(ref position, execute);
             }
+            else if (token.Is("ALTER") && Next(position).Is("TABLE") && RebuildsTable(position))
+            {
+                RebuildTable(ref position, execute);
+            }
             else if (token.Is("BACKUP") && Next(position).Is("DATABASE"))
             {
                 Backup(ref position, execute);

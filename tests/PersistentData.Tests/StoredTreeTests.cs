@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -277,6 +278,37 @@ namespace PersistentData.Tests
             {
                 Assert.Equal(new[] { "0" }, Host.Rows("SELECT COUNT(*) FROM [" + table + "]", "ExpressoDemoDB"));
             }
+        }
+
+        [Fact]
+        public void UpdateSchemaBringsAnExistingDatabaseUpToTheMapping()
+        {
+            string root = Path.GetFullPath(Path.Combine(SqlStandIn.Folder, "..", ".."));
+            string older = Path.Combine(Path.GetTempPath(), "ExpressoDB-without-workstation.sql");
+            File.WriteAllText(older, File.ReadAllText(Path.Combine(root, Host.Script)).Replace(" [m_target_set_workstation_i_d] nvarchar(255) NULL,", ""));
+            SqlStandIn.Start("database|ExpressoDB|ONLINE|MULTI_USER|" + older);
+            Host.Reconnect("LocalConnection");
+            Host.Initialize();
+            List<string> keys = Host.Rows("SELECT table_name, last_used_id FROM voa_keygen ORDER BY table_name");
+
+            using (DBConnection connection = new DBConnection(@"Data Source=localhost\sqlexpress; Initial Catalog=ExpressoDB; Integrated Security=true"))
+            {
+                connection.UpdateSchema();
+            }
+
+            Assert.NotEmpty(keys);
+            Assert.Equal(keys, Host.Rows("SELECT table_name, last_used_id FROM voa_keygen ORDER BY table_name"));
+            Assert.Equal(2627, Assert.Throws<SqlException>(() => Host.Rows("INSERT INTO voa_keygen (table_name, last_used_id) VALUES ('" + keys[0].Split('|')[0] + "', 1)")).Number);
+            Host.Reconnect("LocalConnection");
+            Host.Initialize();
+            MainThread.Run(() =>
+            {
+                Targets_p set = new Targets_p();
+                set.TargetSetName = "Own";
+                set.TargetSetWorkstationID = "WS-7";
+                ((TargetSets_p)Host.Node("TargetSets").PersistentData).addTargetSet(set);
+            });
+            Assert.Equal(new[] { "Own|WS-7" }, Host.Rows("SELECT m_target_set_name, m_target_set_workstation_i_d FROM targets_p"));
         }
 
         [Fact]
