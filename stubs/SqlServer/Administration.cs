@@ -219,7 +219,6 @@ namespace SqlServerStandIn
             {
                 return;
             }
-            // The definition's columns and constraints, split at its top-level commas.
             SqliteConnection connection = m_session.Sqlite;
             string stored = null;
             string sql = null;
@@ -240,6 +239,7 @@ namespace SqlServerStandIn
                 throw new SqlError(4902, 16, "Cannot find the object \"" + table + "\" because it does not exist or you do not have permissions.");
             }
             List<Token> tokens = Tokenize(sql);
+            // The definition's columns and constraints, split at its top-level commas.
             List<List<Token>> items = new List<List<Token>> { new List<Token>() };
             int depth = 0;
             for (int i = tokens.FindIndex(t => t.IsSymbol("(")) + 1; i < tokens.Count && !(tokens[i].IsSymbol(")") && depth == 0); i++)
