@@ -61,6 +61,10 @@ namespace ExPressoDBAdmin
             {
                 return false;
             }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
             catch (Win32Exception)
             {
                 return false;
@@ -110,6 +114,7 @@ namespace ExPressoDBAdmin
             {
                 // Runs whether or not the start succeeded or timed out, so the status label and
                 // tool buttons always reflect the service state after the attempt.
+                sc.Dispose();
                 checkSQLService();
                 this.Enabled = true;
             }
@@ -300,7 +305,8 @@ namespace ExPressoDBAdmin
         /// <summary>
         /// Runs the repair sequence on one connection: emergency mode, single user, repair with
         /// possible data loss, then back to multi user. Each step has its own try, so a failure in
-        /// one step does not stop the later ones, and MULTI_USER is always attempted.
+        /// one step does not stop the later ones, and MULTI_USER is always attempted once the
+        /// connection is open; a database that cannot be opened ends the repair with its error.
         /// </summary>
         private void m_btnRepairDB_Click(object sender, EventArgs e)
         {
@@ -319,13 +325,24 @@ namespace ExPressoDBAdmin
                     m_btnCheckIntegrity.Enabled = false;
                     connection.Open();
                     // Errors from this step and the single-user step are swallowed; only the
-                    // repair step's error is shown to the user.
+                    // repair step's error is shown to the user, and an error opening the database,
+                    // which ends the repair.
                     string sql = "ALTER DATABASE ExpressoDB SET EMERGENCY";
                     SqlCommand command = new SqlCommand(sql, connection);
                     System.Data.SqlClient.SqlDataReader rdr = command.ExecuteReader();
                     rdr.Close();
                 }
-                catch (SqlException) { }
+                catch (SqlException ex)
+                {
+                    if (connection.State != System.Data.ConnectionState.Open)
+                    {
+                        m_tbDBError.Visible = true;
+                        m_tbDBError.Text = ex.Message;
+                        m_btnCheckDBConnectivity.Enabled = true;
+                        m_btnCheckIntegrity.Enabled = true;
+                        return;
+                    }
+                }
                 finally
                 {
                     this.Enabled = true;

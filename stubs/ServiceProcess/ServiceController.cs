@@ -2,7 +2,8 @@
 // does not implement. It knows the SQL Server services MSSQL$<instance>, served here by the SQL
 // Server stand-in (stubs/SqlServer): Running while the instance answers the SQL Server Browser
 // (SSRP, UDP 127.0.0.1:1434), Stopped otherwise; Start runs the stand-in's start command, found
-// through the SQLSERVER_STANDIN setting that the start command exports.
+// through the SQLSERVER_STANDIN setting that the start command exports. Without that setting, and
+// with no instance answering, the service counts as not installed: Status throws, as on Windows.
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -44,14 +45,24 @@ namespace System.ServiceProcess
 
         public ServiceControllerStatus Status
         {
-            get { return Answers() ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped; }
+            get
+            {
+                if (Answers())
+                {
+                    return ServiceControllerStatus.Running;
+                }
+                if (StartScript() == null)
+                {
+                    throw new InvalidOperationException("Service " + SqlServerPrefix + m_instance + " was not found on computer '.'.", new Win32Exception(1060));
+                }
+                return ServiceControllerStatus.Stopped;
+            }
         }
 
         public void Start()
         {
-            string standIn = Environment.GetEnvironmentVariable("SQLSERVER_STANDIN");
-            string script = standIn == null ? null : Path.Combine(standIn, "start.sh");
-            if (script == null || !File.Exists(script))
+            string script = StartScript();
+            if (script == null)
             {
                 throw new InvalidOperationException("Cannot start service " + SqlServerPrefix + m_instance + " on computer '.'.", new Win32Exception(2));
             }
@@ -80,6 +91,14 @@ namespace System.ServiceProcess
 
         public void Dispose()
         {
+        }
+
+        /// <summary>The stand-in's start command, null when SQLSERVER_STANDIN names none.</summary>
+        private static string StartScript()
+        {
+            string standIn = Environment.GetEnvironmentVariable("SQLSERVER_STANDIN");
+            string script = standIn == null ? null : Path.Combine(standIn, "start.sh");
+            return script != null && File.Exists(script) ? script : null;
         }
 
         /// <summary>Whether the SQL Server Browser answers for the instance within half a second.</summary>

@@ -65,6 +65,20 @@ namespace ExPressoDBAdmin.Tests
             Dialogs.Call(m_form, "checkSQLService");
             Assert.Equal("SQL Express Service not running", Control<ToolStripStatusLabel>("m_statuslbl").Text);
             Assert.True(Control<Button>("m_btnRestartSQLService").Visible);
+
+            // Without the stand-in's start command the service is not installed at all.
+            string standIn = Environment.GetEnvironmentVariable("SQLSERVER_STANDIN");
+            Environment.SetEnvironmentVariable("SQLSERVER_STANDIN", null);
+            try
+            {
+                Control<ToolStripStatusLabel>("m_statuslbl").Text = "";
+                Dialogs.Call(m_form, "checkSQLService");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SQLSERVER_STANDIN", standIn);
+            }
+            Assert.Equal("SQL Express Service not running", Control<ToolStripStatusLabel>("m_statuslbl").Text);
         }
 
         [Fact]
@@ -165,6 +179,15 @@ namespace ExPressoDBAdmin.Tests
             Assert.Equal("ExPressoDB integrity OK", Control<Label>("m_lblIntegrity").Text);
             Assert.Equal(new[] { "20" }, SqlStandIn.Query("ExpressoDB", "SELECT COUNT(*) FROM t"));
             Assert.Contains("ExpressoDB|ONLINE", Databases());
+
+            // A database that cannot be opened: the repair shows why and stops.
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
+            SqlStandIn.Query("master", "DROP DATABASE ExpressoDB");
+            Assert.Empty(Click("m_btnRepairDB_Click"));
+            Assert.StartsWith("Cannot open database \"ExpressoDB\" requested by the login.", Control<TextBox>("m_tbDBError").Text);
+            Assert.True(Control<TextBox>("m_tbDBError").Visible);
+            Assert.True(Control<Button>("m_btnCheckIntegrity").Enabled);
+            Assert.True(m_form.Enabled);
         }
 
         [Fact]
