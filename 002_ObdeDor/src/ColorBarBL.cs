@@ -46,8 +46,9 @@ namespace ObdeDor
         }
 
         /// <summary>
-        /// Returns null, not an empty list, when the web service throws a WebException; callers
-        /// must tell that apart from an empty result. Other exception types are not caught here.
+        /// Returns null, not an empty list, when the web service throws a WebException or gives no
+        /// list; callers must tell that apart from an empty result. Other exception types are not
+        /// caught here.
         /// </summary>
         public static List<ColorBar> GetColorBarList(string filter, string order)
         {
@@ -57,6 +58,8 @@ namespace ObdeDor
             try
             {
                 clsDBRecPrintControlStripe[] dbColorBarList = LORMETROServer.Instance.LORMETROWebService.GetPrintControlStripes(filter, order);
+                if (dbColorBarList == null)
+                    return null;
                 foreach (clsDBRecPrintControlStripe dbColorBar in dbColorBarList)
                 {
                     ColorBar cb = new ColorBar();

@@ -42,7 +42,7 @@ namespace ObdeDor
 
         /// <summary>
         /// Protected inks are left out here; GetInkListAll returns them too. Returns null on a
-        /// WebException.
+        /// WebException or when the service gives no list.
         /// </summary>
         public static List<Ink> GetInkList(string filter, string order)
         {
@@ -52,6 +52,8 @@ namespace ObdeDor
             try
             {
                 clsDBRecInk[] dbInkList = LORMETROServer.Instance.LORMETROWebService.GetInks(filter, order);
+                if (dbInkList == null)
+                    return null;
                 foreach (clsDBRecInk dbInk in dbInkList)
                 {
                     Ink ink = new Ink();
@@ -77,6 +79,8 @@ namespace ObdeDor
             try
             {
                 clsDBRecInk[] dbInkList = LORMETROServer.Instance.LORMETROWebService.GetInks(filter, order);
+                if (dbInkList == null)
+                    return null;
                 foreach (clsDBRecInk dbInk in dbInkList)
                 {
                     Ink ink = new Ink();

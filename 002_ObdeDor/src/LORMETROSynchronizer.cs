@@ -98,8 +98,8 @@ namespace ObdeDor
 
         /// <summary>
         /// Syncs in the fixed order inks, presses, color bars, target sets. Only a WebException is
-        /// caught and turned into false. Any other exception propagates, and if one is thrown the
-        /// ProgressCtrl.stop for that step is skipped.
+        /// caught, stops the progress display and is turned into false. Any other exception
+        /// propagates, and if one is thrown the ProgressCtrl.stop for that step is skipped.
         /// </summary>
         public bool StartSync()
         {
@@ -124,6 +124,7 @@ namespace ObdeDor
             }
             catch (System.Net.WebException wex)
             {
+                ProgressCtrl.stop();
                 m_lastException = wex;
                 return false;
             }
@@ -158,10 +159,10 @@ namespace ObdeDor
             // Is local list newer than server list?
             DateTime lastServerModified = LastInkModified(inkServerList);
             DateTime lastLocalModified = LastInkModified(inkLocalList);
-            // Only the newest Modified date of each list is compared. If an edit leaves both
-            // maxima equal, for example local and server both newest at 10:00, no upload and no
-            // removal happens.
-            if (lastLocalModified == lastServerModified)
+            // The newest Modified date of each list is compared. If an edit leaves both maxima
+            // equal, for example local and server both newest at 10:00, no upload happens, and no
+            // removal unless the server holds an ink that is no longer held locally.
+            if (lastLocalModified == lastServerModified && inkServerList.TrueForAll(s => inkLocalList.Exists(l => l.Guid == s.Guid)))
             {
                 return; // Nothing to do
             }
@@ -361,7 +362,7 @@ namespace ObdeDor
             // Is localList list newer than server list?
             DateTime lastServerModified = LastPressModified(pressServerList);
             DateTime lastLocalModified = LastPressModified(pressLocalList);
-            if (lastLocalModified == lastServerModified)
+            if (lastLocalModified == lastServerModified && pressServerList.TrueForAll(s => pressLocalList.Exists(l => l.Guid == s.Guid)))
             {
                 return; // Nothing to do
             }
@@ -512,7 +513,7 @@ namespace ObdeDor
             // Is local list newer than server list?
             DateTime lastServerModified = LastColorBarModified(colorBarServerList);
             DateTime lastLocalModified = LastColorBarModified(colorBarLocalList);
-            if (lastLocalModified == lastServerModified)
+            if (lastLocalModified == lastServerModified && colorBarServerList.TrueForAll(s => colorBarLocalList.Exists(l => l.Guid == s.Guid)))
             {
                 return; // Nothing to do
             }
@@ -529,9 +530,9 @@ namespace ObdeDor
                 if (localColorBar.WorkstationID != LORMETROServer.Instance.WorkStationID)
                     continue; // skip color bar defined by others
 
-                // if a color bar with the same name exists on the server => continue 
+                // if another color bar with the same name exists on the server => continue 
                 List<ColorBar> checkedServerColorBar = ColorBarBL.GetColorBarList("Name='" + TSHelper.EscapeFilterValue(localColorBar.Name) + "'", "");
-                if (checkedServerColorBar.Count > 0)
+                if (checkedServerColorBar.Exists(b => b.Guid != localColorBar.Guid))
                     continue;
 
                 if (localColorBar.Modified > lastServerModified)
@@ -678,7 +679,7 @@ namespace ObdeDor
             // Is local list newer than server list?
             DateTime lastServerModified = LastTargetSetModified(targetSetServerList);
             DateTime lastLocalModified = LastTargetSetModified(targetSetLocalList);
-            if (lastLocalModified == lastServerModified)
+            if (lastLocalModified == lastServerModified && targetSetServerList.TrueForAll(s => targetSetLocalList.Exists(l => l.GUID == s.GUID)))
             {
                 return; // Nothing to do
             }
@@ -692,9 +693,9 @@ namespace ObdeDor
                 // matching GUID is deleted.
                 localGuidList.Add(localTargetSet.GUID);
 
-                // Only protected target sets are checked against the server: one whose Identifier
-                // already exists there is skipped. A target set owned by another workstation but
-                // not protected still falls through to the upload below.
+                // A protected target set is checked against the server: one whose Identifier
+                // already exists there is skipped. An unprotected one owned by another workstation
+                // is skipped.
                 if (TargetSetBL.IsTargetSetProtectedByIdentifier(localTargetSet) ||
                     localTargetSet.WorkStationID != LORMETROServer.Instance.WorkStationID)
                 {
@@ -704,6 +705,10 @@ namespace ObdeDor
                         List<TargetSet> testTargetSetList = TargetSetBL.GetTargetSetList("Identifier='" + TSHelper.EscapeFilterValue(localTargetSet.Identifier) + "'", "");
                         if (testTargetSetList.Count > 0)
                             continue;
+                    }
+                    else
+                    {
+                        continue; // skip TargetSet defined by others
                     }
                 }
 

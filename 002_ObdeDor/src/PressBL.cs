@@ -27,7 +27,8 @@ namespace ObdeDor
         }
 
         /// <summary>
-        /// Returns null, not an empty list, when the web service throws a WebException.
+        /// Returns null, not an empty list, when the web service throws a WebException or gives no
+        /// list.
         /// </summary>
         private static List<Press> GetPressList(string filter, string order)
         {
@@ -37,6 +38,8 @@ namespace ObdeDor
             try
             {
                 clsDBRecPress[] dbPressList = LORMETROServer.Instance.LORMETROWebService.GetPresses(filter, order);
+                if (dbPressList == null)
+                    return null;
                 foreach (clsDBRecPress dbPress in dbPressList)
                 {
                     Press press = new Press();

@@ -388,6 +388,10 @@ namespace ObdeDor
 						percentageValues[dotpercentage][1].Add(double.NaN);
 						percentageValues[dotpercentage][2].Add(double.NaN);
 						percentageValues[dotpercentage][3].Add(double.NaN);
+						percentageStatus[dotpercentage][0].Add("---");
+						percentageStatus[dotpercentage][1].Add("---");
+						percentageStatus[dotpercentage][2].Add("---");
+						percentageStatus[dotpercentage][3].Add("---");
 						percentageStructure[dotpercentage][0].Add(null);
 						percentageStructure[dotpercentage][1].Add(null);
 						percentageStructure[dotpercentage][2].Add(null);
@@ -821,9 +825,8 @@ namespace ObdeDor
                 {
 					xmlwriter.WriteStartElement("TZ");
 					
-					// The unit number passed here is the position in inkUnits plus one, not the
-					// unit key of the dictionary.
-					double targetDotgain = PressUnitDataHandler.getTargetDotGain(index + 1, dotpercentage);
+					// The unit number passed here is the unit key of the dictionary.
+					double targetDotgain = PressUnitDataHandler.getTargetDotGain(kvp.Key, dotpercentage);
 					xmlwriter.WriteAttributeString("DotPercentage", dotpercentage.ToString(new CultureInfo("en-US").NumberFormat));
 					
 					// Check, ob der Auftrag als OKBogen angelegt ist. Dann keinen zielwert verwenden

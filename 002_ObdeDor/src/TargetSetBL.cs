@@ -58,8 +58,8 @@ namespace ObdeDor
 
 
         /// <summary>
-        /// Returns null, not an empty list, when the web service throws a WebException; callers
-        /// must check for null and read LastException. Other exceptions are not caught.
+        /// Returns null, not an empty list, when the web service throws a WebException or gives no
+        /// list; callers must check for null. Other exceptions are not caught.
         /// </summary>
         public static List<TargetSet> GetTargetSetList(string filter, string order )
         {
@@ -68,6 +68,10 @@ namespace ObdeDor
             try
             {
                 ObdeDor.TKExPressoServer.clsDBRecTarget[] al = LORMETROServer.Instance.LORMETROWebService.GetTargets(filter, order);
+                if (al == null)
+                {
+                    return null;
+                }
                 foreach (ObdeDor.TKExPressoServer.clsDBRecTarget dbTarget in al )
                 {
                     TargetSet tset = new TargetSet();
@@ -292,12 +296,12 @@ namespace ObdeDor
 
                 // Parse results are ignored, so a value that cannot be read is stored as 0 with no
                 // error.
-                Double.TryParse(sDeltaETolerance, System.Globalization.NumberStyles.Number, us_ci, out deltaETolerance);
-                Double.TryParse(sLab_L, System.Globalization.NumberStyles.Number, us_ci, out Lvalue);
-                Double.TryParse(sLab_a, System.Globalization.NumberStyles.Number, us_ci, out avalue);
-                Double.TryParse(sLab_b, System.Globalization.NumberStyles.Number, us_ci, out bvalue);
-                Double.TryParse(sDensity, System.Globalization.NumberStyles.Number, us_ci, out density);
-                Double.TryParse(sDensityTolerance, System.Globalization.NumberStyles.Number, us_ci, out densityTol);
+                Double.TryParse(sDeltaETolerance, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, us_ci, out deltaETolerance);
+                Double.TryParse(sLab_L, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, us_ci, out Lvalue);
+                Double.TryParse(sLab_a, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, us_ci, out avalue);
+                Double.TryParse(sLab_b, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, us_ci, out bvalue);
+                Double.TryParse(sDensity, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, us_ci, out density);
+                Double.TryParse(sDensityTolerance, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, us_ci, out densityTol);
 
                 target["DeltaETolerance"] = deltaETolerance;
                 target["TargetLValue"] = Lvalue;
@@ -327,9 +331,9 @@ namespace ObdeDor
                         double dValue = 0;
                         double dTol = 0;
 
-                        Double.TryParse(sEntry, System.Globalization.NumberStyles.Number, us_ci, out dEntry);
-                        Double.TryParse(sValue, System.Globalization.NumberStyles.Number, us_ci, out dValue);
-                        Double.TryParse(sTolerance, System.Globalization.NumberStyles.Number, us_ci, out dTol);
+                        Double.TryParse(sEntry, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, us_ci, out dEntry);
+                        Double.TryParse(sValue, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, us_ci, out dValue);
+                        Double.TryParse(sTolerance, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, us_ci, out dTol);
 
                         entry[count] = dEntry;
                         value[count] = dValue;

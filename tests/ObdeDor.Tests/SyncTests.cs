@@ -98,12 +98,38 @@ namespace ObdeDor.Tests
                 Assert.Equal(new[] { "Speedmaster" }, PressBL.GetPressListFromThisWorkstation().Select(p => p.Name));
                 Assert.Equal("C", TargetSetBL.GetTargetSetList().Single().TargetList.Single()["TargetInkIdentifier"]);
 
-                // The newest dates of both sides agree now, so another sync changes nothing.
+                // The newest dates of both sides still agree, but an ink of this workstation that
+                // is not held locally goes at the next sync.
                 Ink late = Ink("Late", "L", "WS1");
                 late.Modified = new DateTime(2021, 1, 1);
                 InkBL.CreateInk(late);
                 Assert.True(sync.StartSync());
-                Assert.Contains("Late", OnService());
+                Assert.DoesNotContain("Late", OnService());
+
+                // A colour bar edited after its upload is uploaded again.
+                ColorBar strip = ColorBarHandler.getColorBarList().Single(b => b.Name == "Strip 1");
+                strip.PatchWidth = 6;
+                strip.Modified = new DateTime(2024, 3, 1);
+                ColorBarHandler.saveColorBar(strip, "Strip 1");
+                Assert.True(sync.StartSync());
+                Assert.Equal(6, ColorBarBL.GetColorBarListByName().Single(b => b.Name == "Strip 1").PatchWidth);
+
+                // A newer local copy of another workstation's target set is not uploaded over it.
+                Targets_p foreign = new Targets_p();
+                foreign.TargetSetName = "Foreign";
+                foreign.TargetSetIdentifier = "Own.Foreign";
+                foreign.TargetSetGuid = Guid.NewGuid().ToString();
+                foreign.TargetSetWorkstationID = "WS2";
+                foreign.TargetSetModified = DateTime.Now.AddDays(1);
+                TargetsHandler.TargetSetList.addTargetSet(foreign);
+                LORMETROServer.Instance.WorkStationID = "WS2";
+                Assert.True(TargetSetBL.CreateTargetSet(new TargetSet(foreign)));
+                LORMETROServer.Instance.WorkStationID = "WS1";
+                ObjectScopeProvider.BeginTransaction();
+                foreign.TargetSetName = "Foreign edited";
+                ObjectScopeProvider.CommitTransaction();
+                Assert.True(sync.StartSync());
+                Assert.Equal(new[] { "Foreign" }, TargetSetBL.GetTargetSetListFromOtherWorkstations().Select(s => s.Name));
             });
         }
 
