@@ -968,13 +968,10 @@ namespace net.sourceforge.jtds.jdbc
 				for (int i = 0; i < len; i++)
 				{
 					char ch = str[i];
-					// A quote is doubled; when the input already holds a doubled pair, the second
-					// quote is skipped so the pair is emitted once as two quotes rather than four.
+					// Every quote is doubled, so a pair in the input is emitted as four quotes.
 					if (ch == '\'')
 					{
 						buf.Append('\'');
-						if (i + 1 < len && str[i + 1] == '\'')
-							i++; // Append doubled string char
 					}
 					buf.Append(ch);
 				}

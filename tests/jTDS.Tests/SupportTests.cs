@@ -155,7 +155,7 @@ namespace jTDS.Tests
             DateTime moment = new DateTime(2004, 3, 7, 9, 8, 7, 5);
 
             Assert.Equal(" N'it''s' ", Embed("it's", true));
-            Assert.Equal(" 'a''b' ", Embed("a''b"));
+            Assert.Equal(" 'a''''b' ", Embed("a''b"));
             Assert.Equal(" 0x00AB ", Embed(new byte[] { 0x00, 0xAB }));
             Assert.Equal(" 0x ", Embed(new byte[0]));
             Assert.Equal(" 0x00 ", Embed(new byte[0], false, TdsData.TDS42));
