@@ -197,9 +197,10 @@ namespace Zalterix.ColorLibrary
 
         public object Clone()
         {
-            // The colour objects and Densities are copied. PatchColors is still shared with the
-            // source because MemberwiseClone copies only the reference.
+            // The colour objects, Densities and PatchColors are copied, since MemberwiseClone copies
+            // only their references.
             ColorBarPatchMeasurement patch = (ColorBarPatchMeasurement)this.MemberwiseClone();
+            patch.PatchColors = m_patchColors == null ? null : new List<int>(m_patchColors);
             patch.CMYK = (CMYK)this.CMYK.Clone();
             patch.Densities = new double[Densities.Length];
             System.Array.Copy(Densities, patch.Densities, Densities.Length);
