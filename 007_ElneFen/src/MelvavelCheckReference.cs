@@ -386,7 +386,7 @@ namespace ElneFen
         public override string ToString()
         {
             string returnString = CheckDate.ToString(new CultureInfo("en-US"))+ Environment.NewLine;
-            returnString = returnString + "SC SerialNumber:" + m_serialNumber.ToString() + Environment.NewLine;
+            returnString = returnString + "SC SerialNumber:" + m_serialNumber + Environment.NewLine;
             returnString = returnString + "Temperature:" + m_temperature.ToString() + Environment.NewLine;
 
             foreach (MelvavelCheckReferenceItem item in m_items)

@@ -29,8 +29,8 @@ namespace ElneFen
 
         public MelvavelCheckReferenceItem(string line)
         {
-            // Consecutive spaces or tabs give empty entries, which shift the later fields.
-            string[] split = line.Split(new char[] { '\t', ' ' });
+            // Consecutive spaces or tabs count as one separator.
+            string[] split = line.Split(new char[] { '\t', ' ' }, StringSplitOptions.RemoveEmptyEntries);
             InitReferenceItem(split);
             
            

@@ -36,6 +36,10 @@ namespace ElneFen.Tests
             Assert.True(item.DeltaE2000 < item.DeltaE);
             item.LabValue = Lab(57.5, -37, -50);
             Assert.Equal("-", item.Quality);
+
+            item = new MelvavelCheckReferenceItem("Magenta\t48.00  74.00 -3.00\t\t0.40 0.00 -0.20  2.0 0.8");
+            Assert.Equal(74.0, item.LabReference.a, 9);
+            Assert.Equal(0.8, item.DeltaEWarning);
         }
 
         [Fact]
@@ -51,6 +55,7 @@ namespace ElneFen.Tests
             Assert.Equal(-50.2, cyan.LabReference.b, 9);
             Assert.Equal(55.0, cyan.LabNormReference.L, 9);
             Assert.Equal("Cyan", reference.AddLabValue(Lab(55.4, -37, -50.2)));
+            Assert.Contains("SC SerialNumber:" + Environment.NewLine, reference.ToString());
         }
 
         [Fact]
