@@ -194,7 +194,7 @@ namespace PersistentData
 				}
 				catch (NullReferenceException ex)
 				{
-					return -1;
+					continue;
 				}
 			}	
 			return -1;

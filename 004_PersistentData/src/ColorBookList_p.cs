@@ -103,8 +103,9 @@ namespace PersistentData
             {
                 DataContainer_p node = PersistentDataHandler.getDataNodeByName("ColorBookName", element.Value);
 
-                // Books whose name value is not a string are skipped rather than compared.
-                if (node.PersistentData.PersistentValue is String)
+                // Books without a name node, or whose name value is not a string, are skipped
+                // rather than compared.
+                if (node != null && node.PersistentData.PersistentValue is String)
                 {
                     if ((String)node.PersistentData.PersistentValue == name)
                     {

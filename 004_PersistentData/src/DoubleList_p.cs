@@ -168,7 +168,7 @@ namespace PersistentData
             {
                 DoubleList_p series = (DoubleList_p)obj;
                 // Equal only with the same count and the same values in the same order.
-                if ((List == null) || (series.List.Count != List.Count)) { return false; }
+                if ((List == null) || (series.List == null) || (series.List.Count != List.Count)) { return false; }
                 else
                 {
                     int counter = 0;

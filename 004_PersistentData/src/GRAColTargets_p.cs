@@ -86,10 +86,8 @@ namespace PersistentData
             addValue(this.HRValues, "bWithPaperK", -1.0);
             addValue(this.SCValues, "NDMinusPaperCMY", 0.90);
             addValue(this.SCValues, "NDMinusPaperK", 0.90);
-            // SC NDWithPaperCMY is lower than SC NDMinusPaperCMY, 0.59 against 0.90, while in HC
-            // and HR the with-paper value is the higher one; 0.59 also equals the HR
-            // NDWithPaperCMY default.
-            addValue(this.SCValues, "NDWithPaperCMY", 0.59);
+            // As in HC and HR, the with-paper value is the minus-paper value plus the paper's.
+            addValue(this.SCValues, "NDWithPaperCMY", 0.96);
             addValue(this.SCValues, "NDWithPaperK", 0.96);
             addValue(this.SCValues, "LWithPaperCMY", 39.50);
             addValue(this.SCValues, "aWithPaperCMY", 0.000);

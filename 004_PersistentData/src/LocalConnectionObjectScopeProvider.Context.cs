@@ -309,10 +309,10 @@ namespace PersistentData
             bool IsDemoDB = connectionStringName.Contains("DemoDB");
 
             string appPath = Application.StartupPath;
-            // This assumes the startup path contains "bin". If it does not, IndexOf returns -1 and
-            // Remove throws ArgumentOutOfRangeException. For example, "C:\app\bin\Debug" becomes
-            // "C:\app\".
-            string devPath = appPath.Remove(appPath.IndexOf("bin"));
+            // The required data lie beside the last "bin" folder of the startup path, for example
+            // "C:\app\bin\Debug" gives "C:\app\"; without a "bin" folder, beside the application.
+            int binFolder = (appPath + Path.DirectorySeparatorChar).LastIndexOf(Path.DirectorySeparatorChar + "bin" + Path.DirectorySeparatorChar);
+            string devPath = binFolder < 0 ? appPath + Path.DirectorySeparatorChar : appPath.Remove(binFolder + 1);
             List<string> root = new List<string>()
             {
                 { devPath + "RequiredData\\TargetSets\\"},

@@ -30,7 +30,10 @@ namespace PersistentData
                 // Cached thread scopes belong to the old connection, so they are dropped. Setting
                 // the provider to null means the next ObjectScope() call builds a new provider and
                 // a new Database for the new ID.
-                m_threadScopes.Clear(); // we need to clear these on connection change as we have to use a new database 
+                lock (m_threadScopes)
+                {
+                    m_threadScopes.Clear(); // we need to clear these on connection change as we have to use a new database 
+                }
                 m_objectScopeProvider = null; // dispose connection 
 
             }
@@ -69,7 +72,8 @@ namespace PersistentData
         private static String m_connectionID = "LocalConnection"; // default connection name 
         private String m_connectionString = "";
 
-        // each thread has its own object scope to avoid threading complications
+        // each thread has its own object scope to avoid threading complications; the dictionary is
+        // read and changed only under its own lock, as every thread uses it
         private static Dictionary<int, IObjectScope> m_threadScopes = new Dictionary<int, IObjectScope>();
 
         public ObjectScopeProvider()
@@ -86,7 +90,12 @@ namespace PersistentData
         public static Database Database(String connectionID)
         {
             // The Database is created once per provider instance. A later connectionID argument is
-            // ignored until the provider is replaced.
+            // ignored until the provider is replaced. A worker thread may come here first, so the
+            // provider is made here too.
+            if (m_objectScopeProvider == null)
+            {
+                m_objectScopeProvider = new ObjectScopeProvider();
+            }
             if (m_objectScopeProvider.m_Database == null)
             {
                 // Defines the construction string.
@@ -128,10 +137,13 @@ namespace PersistentData
                 // A scope is created lazily the first time a worker thread begins a transaction.
                 // Thread ids are the only key, so a recycled id reuses the old scope unless
                 // notifyThreadEnds removed it.
-                if ( !m_threadScopes.ContainsKey(Thread.CurrentThread.ManagedThreadId))
+                lock (m_threadScopes)
                 {
-                    // every thread gets its own scope
-                    m_threadScopes.Add(Thread.CurrentThread.ManagedThreadId, GetNewObjectScope(""));
+                    if ( !m_threadScopes.ContainsKey(Thread.CurrentThread.ManagedThreadId))
+                    {
+                        // every thread gets its own scope
+                        m_threadScopes.Add(Thread.CurrentThread.ManagedThreadId, GetNewObjectScope(""));
+                    }
                 }
             }
 
@@ -149,12 +161,17 @@ namespace PersistentData
 
         public static void notifyThreadEnds()
         {
-            // Only threads that registered a scope decrement the deletion counter. The counter
-            // setter ignores values below zero, so the counter can never go negative.
-            if (m_threadScopes.ContainsKey(Thread.CurrentThread.ManagedThreadId))
+            // Only threads that registered a scope decrement the deletion counter, one at a time
+            // under the lock. The counter setter ignores values below zero, so the counter can
+            // never go negative. The thread's scope is disposed with it.
+            lock (m_threadScopes)
             {
-                m_threadScopes.Remove(Thread.CurrentThread.ManagedThreadId);
-                DeletionThreadCount--;
+                if (m_threadScopes.ContainsKey(Thread.CurrentThread.ManagedThreadId))
+                {
+                    m_threadScopes[Thread.CurrentThread.ManagedThreadId].Dispose();
+                    m_threadScopes.Remove(Thread.CurrentThread.ManagedThreadId);
+                    DeletionThreadCount--;
+                }
             }
         }
 
@@ -163,7 +180,10 @@ namespace PersistentData
         {
             // Dictionary.Add throws ArgumentException if this thread already has a scope, for
             // example after BeginTransaction created one.
-            m_threadScopes.Add(Thread.CurrentThread.ManagedThreadId, GetNewObjectScope(""));
+            lock (m_threadScopes)
+            {
+                m_threadScopes.Add(Thread.CurrentThread.ManagedThreadId, GetNewObjectScope(""));
+            }
         }
 
 
@@ -172,7 +192,7 @@ namespace PersistentData
             // The refresh flag can only change between transactions. The call is ignored silently
             // while a transaction is active.
             if (!ObjectScope().Transaction.IsActive)
-                m_objectScopeProvider.m_Scope.TransactionProperties.RefreshReadObjectsInNewTransaction = flag;
+                ObjectScope().TransactionProperties.RefreshReadObjectsInNewTransaction = flag;
         }
 
         private static void generateDBBackup(string filepath, string dbName)
@@ -426,8 +446,11 @@ namespace PersistentData
             // also fall through to the shared scope.
             if (Thread.CurrentThread.Name != "main")
             {
-                if (m_threadScopes.ContainsKey(Thread.CurrentThread.ManagedThreadId))
-                    return m_threadScopes[Thread.CurrentThread.ManagedThreadId];
+                lock (m_threadScopes)
+                {
+                    if (m_threadScopes.ContainsKey(Thread.CurrentThread.ManagedThreadId))
+                        return m_threadScopes[Thread.CurrentThread.ManagedThreadId];
+                }
             }
 
             // only called once at declaration to avoid deadlock 
@@ -465,7 +488,11 @@ namespace PersistentData
             {
                 // This throws KeyNotFoundException when a non-main thread has no registered scope.
                 // Only the OpenAccess InvalidOperationException is caught below.
-                IObjectScope currentScope = m_threadScopes[Thread.CurrentThread.ManagedThreadId];
+                IObjectScope currentScope;
+                lock (m_threadScopes)
+                {
+                    currentScope = m_threadScopes[Thread.CurrentThread.ManagedThreadId];
+                }
                 // The object's id is looked up in the shared scope and loaded again in this
                 // thread's scope, so each thread only touches objects that belong to its own
                 // scope. If the shared scope cannot resolve the object, it is returned unchanged.

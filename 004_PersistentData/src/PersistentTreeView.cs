@@ -31,13 +31,13 @@ namespace PersistentData
         {
             if (e.Node == null) { return; }
             string text = e.Node.Text;
-            Brush brush = new SolidBrush(Color.Black);
             // Leaf nodes are drawn in blue and nodes with children in black.
-            if (e.Node.Nodes.Count == 0) { brush = new SolidBrush(Color.Blue); }
+            Brush brush = new SolidBrush(e.Node.Nodes.Count == 0 ? Color.Blue : Color.Black);
             // Tag holds the type name set in addToTreeView. Nodes without data show only their
             // name.
             if (e.Node.Tag != null) { text += "  Data-Type: " + e.Node.Tag.ToString(); }
             e.Graphics.DrawString(text, this.Font, brush, (float)e.Node.Bounds.X, (float)(e.Node.Bounds.Y + 2));
+            brush.Dispose();
         }
 
         private void addToTreeView(DataContainer_p dataNode, TreeNode parent)

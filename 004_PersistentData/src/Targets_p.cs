@@ -304,9 +304,8 @@ namespace PersistentData
                 cl.TargetSetIdentifier = this.TargetSetName;
             }
 
-            // The copy gets this set's MidToneSpreads dictionary object itself, so later edits to
-            // the spreads through either set show up in both.
-            cl.m_midToneSpreads = this.MidToneSpreads;
+            // The copy gets its own MidToneSpreads dictionary with this set's spreads.
+            cl.m_midToneSpreads = new Dictionary<int, double>(this.MidToneSpreads);
             if (cloneChildren)
             {
                 PersistentDataHandler.saveDataContainerID(cl.TargetSetID, "Target set");

@@ -107,7 +107,7 @@ namespace PersistentData
                 m_reportZonesArray = value;
                 // The mirror's lists are moved to this object's tree ID so both sides refer to the
                 // same tree.
-                if(m_reportZonesArray != null && this.TransientValue != null)
+                if(m_reportZonesArray != null && this.TransientValue != null && ((UnitValues_p)TransientValue).m_reportZonesArray != null)
                 {
                     foreach(BoolList_p curBL in ((UnitValues_p)TransientValue).m_reportZonesArray)
                     {
@@ -220,7 +220,7 @@ namespace PersistentData
                         // lists stay in the database.
                         if( ReportZonesArray != null && (persistentVersionOfMe.ReportZonesArray == null || 
                             (ReportZonesArray.Count > 0 && persistentVersionOfMe.ReportZonesArray.Count>0 && (ReportZonesArray.Count != persistentVersionOfMe.ReportZonesArray.Count ||
-                            (persistentVersionOfMe.ReportZonesArray[0] != null && ReportZonesArray[0].List.Count != persistentVersionOfMe.ReportZonesArray[0].List.Count))) )){
+                            (persistentVersionOfMe.ReportZonesArray[0] != null && ReportZonesArray[0] != null && ReportZonesArray[0].List.Count != persistentVersionOfMe.ReportZonesArray[0].List.Count))) )){
                             // The old array is held here because the assignment below replaces it
                             // before its lists are deleted.
                             IList<BoolList_p> localPersistentVersion = ReportZonesArray;
@@ -229,7 +229,10 @@ namespace PersistentData
                            
                             foreach (BoolList_p curBoolList in localPersistentVersion)
                             {
-                                curBoolList.removeFromDataBase();
+                                if (curBoolList != null)
+                                {
+                                    curBoolList.removeFromDataBase();
+                                }
                             }
                         }
                         else

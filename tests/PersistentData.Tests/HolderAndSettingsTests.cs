@@ -119,6 +119,7 @@ namespace PersistentData.Tests
                 Assert.Equal(0.3, targets.getHCTarget("NDMinusPaperCMY"));
                 targets.resetToDefaults();
                 Assert.Equal(0.25, targets.getHCTarget("NDMinusPaperCMY"));
+                Assert.Equal(0.96, targets.getSCTarget("NDWithPaperCMY"));
             });
             Assert.Equal(new[] { "0.25" }, Host.Rows("SELECT val FROM g_r__cl_trgets_p_m__h_c_values WHERE mapkey = N'NDMinusPaperCMY'"));
             Assert.Equal(new[] { "39.7" }, Host.Rows("SELECT val FROM g_r__cl_trgets_p_m__s_c_values WHERE mapkey = N'LWithPaperK'"));

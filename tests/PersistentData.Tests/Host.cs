@@ -55,7 +55,13 @@ namespace PersistentData.Tests
         /// <summary>Runs the host program with the stand-in's environment; what it writes, with its errors when it fails.</summary>
         public static string Run(params string[] arguments)
         {
-            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Program + "\" " + string.Join(" ", arguments.Select(a => "\"" + a + "\"")))
+            return Run(Program, arguments);
+        }
+
+        /// <summary>As Run, for the host program at the given path.</summary>
+        public static string Run(string program, string[] arguments)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + program + "\" " + string.Join(" ", arguments.Select(a => "\"" + a + "\"")))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

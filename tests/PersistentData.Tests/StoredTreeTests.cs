@@ -234,6 +234,16 @@ namespace PersistentData.Tests
                 ObjectScopeProvider.ObjectScope().Refresh(Host.Node("InkName").PersistentData);
                 Assert.Equal("Cyan", Value("InkName"));
             });
+
+            // After a change of the connection a worker may begin before the main thread does.
+            Host.Reconnect("LocalConnection");
+            MainThread.Run("worker", () =>
+            {
+                ObjectScopeProvider.BeginTransaction();
+                Assert.True(ObjectScopeProvider.ObjectScope().Transaction.IsActive);
+                ObjectScopeProvider.CommitTransaction();
+                ObjectScopeProvider.notifyThreadEnds();
+            });
         }
 
         [Fact]
@@ -278,6 +288,25 @@ namespace PersistentData.Tests
             {
                 Assert.Equal(new[] { "0" }, Host.Rows("SELECT COUNT(*) FROM [" + table + "]", "ExpressoDemoDB"));
             }
+
+            // Installed in a folder with no "bin" folder, the required data lie beside the program.
+            string installed = Path.Combine(Path.GetTempPath(), "persistentdata-installed");
+            if (Directory.Exists(installed))
+            {
+                Directory.Delete(installed, true);
+            }
+            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(Host.Program)))
+            {
+                Directory.CreateDirectory(installed);
+                File.Copy(file, Path.Combine(installed, Path.GetFileName(file)));
+            }
+            foreach (string folder in new[] { "TargetSets", "ColorBars", "ColorBooks", "Inks" })
+            {
+                Directory.CreateDirectory(Path.Combine(installed, "RequiredData", folder));
+            }
+            File.WriteAllText(Path.Combine(installed, "RequiredData", "Inks", "Process.ink"), "ink");
+            Assert.Equal("", Host.Run(Path.Combine(installed, "PersistentDataHost.exe"), new[] { "UpdateSchema", @"Data Source=localhost\sqlexpress; Initial Catalog=ExpressoInstalledDB; Integrated Security=true" }));
+            Assert.Equal("ink", File.ReadAllText(Path.Combine(installed, "Process.ink")));
         }
 
         [Fact]

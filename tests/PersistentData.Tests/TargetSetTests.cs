@@ -114,6 +114,8 @@ namespace PersistentData.Tests
                 Assert.NotEqual(set.TargetSetGuid, copy.TargetSetGuid);
                 Assert.Equal(new[] { 7, 9 }, copy.getTargetInkIDList());
                 Assert.Empty(copy.getTargetIDList().Cast<int>().Intersect(new[] { cyan, black }));
+                copy.MidToneSpreads[50] = 2.5;
+                Assert.Empty(set.MidToneSpreads);
                 Sets().addTargetSet(copy);
                 copied = copy.TargetSetID;
 

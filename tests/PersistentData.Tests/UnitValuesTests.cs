@@ -91,9 +91,11 @@ namespace PersistentData.Tests
                 ObjectScopeProvider.CommitTransaction();
                 Assert.Equal(new[] { 1.5, 1.5, 1.5, 1.5 }, kept.DensityTargets.List);
 
+                units.ReportZonesArray = new List<BoolList_p> { null };
                 units.PersistentValue = new UnitValues_p();
                 ObjectScopeProvider.CommitTransaction();
                 Assert.Empty(units.UnitList);
+                Assert.Null(units.ReportZonesArray);
             });
             Assert.Empty(Host.Rows("SELECT * FROM unit_bound_values_p WHERE m__tree_i_d = " + job));
             Assert.Empty(Host.Rows("SELECT * FROM unt_vles_p_unit_bound_values_p"));
@@ -162,6 +164,10 @@ namespace PersistentData.Tests
 
             units.UnitList.RemoveAt(0);
             Assert.True(units.transientDataChanged());
+
+            // Report zones given after a mirror that was made without them.
+            units.ReportZonesArray = new List<BoolList_p> { new BoolList_p(new[] { true, false }) };
+            Assert.Single(units.ReportZonesArray);
         }
 
         [Fact]
