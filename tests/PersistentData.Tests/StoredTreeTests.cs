@@ -295,9 +295,9 @@ namespace PersistentData.Tests
             {
                 Directory.Delete(installed, true);
             }
+            Directory.CreateDirectory(installed);
             foreach (string file in Directory.GetFiles(Path.GetDirectoryName(Host.Program)))
             {
-                Directory.CreateDirectory(installed);
                 File.Copy(file, Path.Combine(installed, Path.GetFileName(file)));
             }
             foreach (string folder in new[] { "TargetSets", "ColorBars", "ColorBooks", "Inks" })
