@@ -365,8 +365,7 @@ namespace Zalterix.ColorLibrary
                                 // ink match.
                                 if (patch.PatchType == "DP")
                                 {
-                                    GraphD p3 = paperWhite;
-                                    double corr2 = p1.Correlation(p3);
+                                    double corr2 = p1.Correlation(paperWhite);
 
                                     if (corr < corr2)
                                     {
@@ -447,7 +446,7 @@ namespace Zalterix.ColorLibrary
             CheckColorBar(cb, paperWhite);
 
             // Skip leading (and ending) NO patches
-            int nusePatchResults = 0;
+            int noOfLeadingNoPatches = 0;
             // Only the leading NO patches are removed. A NO run in the middle or at the end stays,
             // so indices after this point no longer line up with the earlier pass.
             for (int i = 0; i < Patches.Count; i++)
@@ -455,13 +454,13 @@ namespace Zalterix.ColorLibrary
                 if (Patches[i].PatchType == "NO")
                 {
                     firstPatch = firstPatch + 1;
-                    nusePatchResults++;
+                    noOfLeadingNoPatches++;
                 }
                 else break;
             }
-            if (nusePatchResults > 0)
+            if (noOfLeadingNoPatches > 0)
             {
-				Patches.RemoveRange(0, nusePatchResults);
+				Patches.RemoveRange(0, noOfLeadingNoPatches);
 			}
 
 			// The fold and zone calculation are repeated because dropping leading patches shifted
