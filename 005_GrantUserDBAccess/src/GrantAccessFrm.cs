@@ -73,7 +73,7 @@ namespace GrantUserDBAccess
                     catch (Exception)
                     {
                         // No admin rights, reset saved user
-                        File.Delete (Path.Combine (Application.StartupPath, $"User.txt"));
+                        File.Delete (Path.Combine (Application.StartupPath, "User.txt"));
                     }
                 }
                 // Application not working without administrator privilages, proceeding or not
@@ -82,13 +82,13 @@ namespace GrantUserDBAccess
             else
             {
                 // Retrieve user whether current user or user saved from previous execution
-                if (File.Exists (Path.Combine (Application.StartupPath, $"User.txt")))
+                if (File.Exists (Path.Combine (Application.StartupPath, "User.txt")))
                 {
                     // The unelevated instance wrote this name before restarting. Using it checks
                     // the user who started the tool rather than the elevated account. The file is
                     // then deleted so the override applies to one run only.
-                    m_currUserName = File.ReadAllText (Path.Combine (Application.StartupPath, $"User.txt"));
-                    File.Delete (Path.Combine (Application.StartupPath, $"User.txt"));
+                    m_currUserName = File.ReadAllText (Path.Combine (Application.StartupPath, "User.txt"));
+                    File.Delete (Path.Combine (Application.StartupPath, "User.txt"));
                 }
                 else
                 {
@@ -138,7 +138,7 @@ namespace GrantUserDBAccess
         
         private void saveCurrentUser ()
         {
-            File.WriteAllText (Path.Combine (Application.StartupPath, $"User.txt"), m_currentUser.Name);
+            File.WriteAllText (Path.Combine (Application.StartupPath, "User.txt"), m_currentUser.Name);
         }
         
         private void m_btnGrant_Click (object sender, EventArgs e)
@@ -157,7 +157,6 @@ namespace GrantUserDBAccess
                     using (SqlConnection conn = new SqlConnection (m_connectionString))
                     {
                         conn.Open ();
-                        SecurityIdentifier everyone = new SecurityIdentifier (WellKnownSidType.WorldSid, null);
                         // For example, domain "CORP" and user "jdoe" give "CORP\jdoe".
                         string userToGrant = m_tbDomain.Text + Path.DirectorySeparatorChar + m_tbUserName.Text;
                         string str         = "IF EXISTS (SELECT * FROM sys.server_principals WHERE name = @login)" + Environment.NewLine;
@@ -183,7 +182,6 @@ namespace GrantUserDBAccess
                     using (SqlConnection conn = new SqlConnection (m_connectionString))
                     {
                         conn.Open ();
-                        SecurityIdentifier everyone = new SecurityIdentifier (WellKnownSidType.WorldSid, null);
                         string userToGrant = m_tbDomain.Text + Path.DirectorySeparatorChar + m_tbUserName.Text;
                         string str         = "master..sp_addsrvrolemember @loginame = @login, @rolename = N'sysadmin';"; 
                         SqlCommand cmd     = new SqlCommand (str, conn);
