@@ -44,7 +44,7 @@ namespace ExPressoDBAdmin
 
         private void enableTools()
         {
-            m_btnCheckDBConnectivity.Enabled = true; ;
+            m_btnCheckDBConnectivity.Enabled = true;
         }
 
 
@@ -133,7 +133,7 @@ namespace ExPressoDBAdmin
             m_btnCheckIntegrity.Enabled = false;
 
             string dbname = "ExPressoDB";
-            string expressoDB = IsServerConnected(dbname);
+            string expressoDB = DatabaseState(dbname);
             string result = "";
             // An empty state means sys.databases has no row with this name.
             if (expressoDB != "")
@@ -165,7 +165,7 @@ namespace ExPressoDBAdmin
             result += Environment.NewLine;
 
             dbname = "ExpressoDemoDB";
-            string expressoDemoDB = IsServerConnected(dbname);
+            string expressoDemoDB = DatabaseState(dbname);
             if (expressoDemoDB != "")
             {
                 result += "ExPresso Demo DB " + expressoDemoDB;
@@ -199,7 +199,7 @@ namespace ExPressoDBAdmin
         /// when no row matches, or the SQL error text when the query fails. Callers compare against
         /// "ONLINE" and "" only, so an error message is handled like any other non-online state.
         /// </summary>
-        private static string IsServerConnected(string dbName)
+        private static string DatabaseState(string dbName)
         {
             using (SqlConnection sqlConnection = new SqlConnection("Data Source=localhost\\sqlexpress; Initial Catalog=master; Integrated Security=true"))
             {
@@ -383,9 +383,9 @@ namespace ExPressoDBAdmin
                 try
                 {
                     string sql = "ALTER DATABASE ExpressoDB SET MULTI_USER";
-                    SqlCommand command1 = new SqlCommand(sql, connection);
-                    System.Data.SqlClient.SqlDataReader rdr1 = command1.ExecuteReader();
-                    rdr1.Close();
+                    SqlCommand command = new SqlCommand(sql, connection);
+                    System.Data.SqlClient.SqlDataReader rdr = command.ExecuteReader();
+                    rdr.Close();
                 }
                 catch (SqlException) { }
                 finally
@@ -421,8 +421,8 @@ namespace ExPressoDBAdmin
                     // The archive database is dropped only when it is online; in any other state,
                     // or when missing, it is left alone without a message.
                     string dbname = "ExPressoArchiveDB";
-                    string expressonArchivDB = IsServerConnected(dbname);
-                    if(expressonArchivDB == "ONLINE")
+                    string expressoArchiveDB = DatabaseState(dbname);
+                    if(expressoArchiveDB == "ONLINE")
                     {
                         connectionString = "Data Source=localhost\\sqlexpress; Initial Catalog=Master; Integrated Security=true";
                         using (SqlConnection connection = new SqlConnection(connectionString))
@@ -492,7 +492,7 @@ namespace ExPressoDBAdmin
                         // without the single-user step is used for them.
                         string sql = "DROP DATABASE ExpressoDB";  
                         SqlCommand command = new SqlCommand(sql, connection);
-                        int result = command.ExecuteNonQuery();
+                        command.ExecuteNonQuery();
                     }
                     MessageBox.Show("Database successfully detached");
                 }
@@ -521,7 +521,7 @@ namespace ExPressoDBAdmin
                         connection.Open();
                         string sql = "DROP DATABASE ExpressoDemoDB";
                         SqlCommand command = new SqlCommand(sql, connection);
-                        int result = command.ExecuteNonQuery();
+                        command.ExecuteNonQuery();
                     }
                     MessageBox.Show("Demo Database successfully detached");
                 }
