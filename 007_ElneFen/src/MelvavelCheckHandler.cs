@@ -244,9 +244,9 @@ namespace ElneFen
         }
 		/// <summary>
 		/// Subtracts the per-colour device shift from both the temperature-adjusted and the norm
-		/// reference. The parameter hides the field of the same name.
+		/// reference.
 		/// </summary>
-		private bool correctReferencesForDevices(ref MelvavelCheckReference m_scReference)
+		private bool correctReferencesForDevices(ref MelvavelCheckReference scReference)
 		{
 
 			var devicecorrections = new Dictionary<string, Lab>();
@@ -254,22 +254,22 @@ namespace ElneFen
 			switch (SelectedDevice)
 			{
 				case "SD2":
-					m_scReference.DeviceCorrections.TryGetValue("SD2 Corrections", out deviceCorrectionItems);
+					scReference.DeviceCorrections.TryGetValue("SD2 Corrections", out deviceCorrectionItems);
 					break;
                 case "SD3":
-					m_scReference.DeviceCorrections.TryGetValue("SD3 Corrections", out deviceCorrectionItems);
+					scReference.DeviceCorrections.TryGetValue("SD3 Corrections", out deviceCorrectionItems);
 					break;
 				case "SDR2":
-					m_scReference.DeviceCorrections.TryGetValue("SDR2 Corrections", out deviceCorrectionItems);
+					scReference.DeviceCorrections.TryGetValue("SDR2 Corrections", out deviceCorrectionItems);
 					break;
 				case "SDR":
-					m_scReference.DeviceCorrections.TryGetValue("SDR Corrections", out deviceCorrectionItems);
+					scReference.DeviceCorrections.TryGetValue("SDR Corrections", out deviceCorrectionItems);
 					break;
 				case "SJ2":
-					m_scReference.DeviceCorrections.TryGetValue("SJ2 Corrections", out deviceCorrectionItems);
+					scReference.DeviceCorrections.TryGetValue("SJ2 Corrections", out deviceCorrectionItems);
 					break;
 				case "SJ":
-					m_scReference.DeviceCorrections.TryGetValue("SJ Corrections", out deviceCorrectionItems);
+					scReference.DeviceCorrections.TryGetValue("SJ Corrections", out deviceCorrectionItems);
 					break;
 				default:
 					return true; // No device specific correction specified --> Nothing to do!
@@ -285,7 +285,7 @@ namespace ElneFen
 				devicecorrections.Add(item.ColorName, item.LabNormReference);
 			}
 			// Loop through all references and apply the device specific shift for each reference
-			foreach (MelvavelCheckReferenceItem repUnit in m_scReference.Items)
+			foreach (MelvavelCheckReferenceItem repUnit in scReference.Items)
 			{
 				if(!devicecorrections.ContainsKey(repUnit.ColorName))
                 {

@@ -235,7 +235,7 @@ namespace ElneFen
                 {
                     // The divisor counts all items, including skipped and unmeasured ones, which
                     // lowers the average.
-                    deltaESum /= (double)(m_items.Count);
+                    deltaESum /= m_items.Count;
 
                     int overallDeltaE = 0;
                     if (minusFound==true)
@@ -297,7 +297,7 @@ namespace ElneFen
             unzip.ActionDZ = CDUnZipNET.DUZACTION.DUZAC_UnZipString;
             if (unzip.ErrorCode != CDUnZipNET.DUZERROR.DUZE_OK) return false;
             fileValues = unzip.UnZIPString;
-            return true;;
+            return true;
 
         }
 		#endregion

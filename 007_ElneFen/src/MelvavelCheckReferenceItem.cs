@@ -19,8 +19,8 @@ namespace ElneFen
         private Lab m_labReference = new Lab();
         private Lab m_labValue = null;
         private double m_temperature = 22.5;
-        private double m_deltaEWarning = .5f;
-        private double m_deltaEError = 1.0f;
+        private double m_deltaEWarning = 0.5;
+        private double m_deltaEError = 1.0;
         #endregion
 
         public MelvavelCheckReferenceItem()

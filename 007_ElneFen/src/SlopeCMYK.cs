@@ -165,8 +165,7 @@ namespace ElneFen
 				result.AppendLine(this.Cyan.SlopeReference[index] + "    " + this.Cyan.SlopeValue[index] + "    " + this.Magenta.SlopeReference[index] + "    " +
 					this.Magenta.SlopeValue[index] + "    " + this.Yellow.SlopeReference[index] + "    " + this.Yellow.SlopeValue[index] + "    " + this.Black.SlopeReference[index] + "    " + this.Black.SlopeValue[index] + "  ");
 			}
-			var final = result.ToString().Trim();
-			return final;
+			return result.ToString().Trim();
 		}
 		/// <summary>
 		/// This function here check each "SlopePair" (Value + Reference) to see if it is valid or not. 
