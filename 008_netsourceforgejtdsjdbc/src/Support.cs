@@ -52,26 +52,26 @@ namespace net.sourceforge.jtds.jdbc
 		static Support()
 		{
 			// Build JDBC type map
-			typeMap.Add(typeof(sbyte), (System.Int32) JavaSql.Types.TINYINT);
-			typeMap.Add(typeof(System.Int16), (System.Int32) JavaSql.Types.SMALLINT);
-			typeMap.Add(typeof(System.Int32), (System.Int32) JavaSql.Types.INTEGER);
-			typeMap.Add(typeof(System.Int64), (System.Int32) JavaSql.Types.BIGINT);
-			typeMap.Add(typeof(System.Single), (System.Int32) JavaSql.Types.REAL);
-			typeMap.Add(typeof(System.Double), (System.Int32) JavaSql.Types.DOUBLE);
-			typeMap.Add(typeof(decimal), (System.Int32) JavaSql.Types.DECIMAL);
+			typeMap.Add(typeof(sbyte), JavaSql.Types.TINYINT);
+			typeMap.Add(typeof(System.Int16), JavaSql.Types.SMALLINT);
+			typeMap.Add(typeof(System.Int32), JavaSql.Types.INTEGER);
+			typeMap.Add(typeof(System.Int64), JavaSql.Types.BIGINT);
+			typeMap.Add(typeof(System.Single), JavaSql.Types.REAL);
+			typeMap.Add(typeof(System.Double), JavaSql.Types.DOUBLE);
+			typeMap.Add(typeof(decimal), JavaSql.Types.DECIMAL);
 			//--------------------------------------------------------
-			typeMap.Add(typeof(System.Boolean), (System.Int32) JavaSql.Types.BOOLEAN);
-			typeMap.Add(typeof(byte[]), (System.Int32) JavaSql.Types.VARBINARY);
-			typeMap.Add(typeof(JavaSql.Date), (System.Int32) JavaSql.Types.DATE);
-			typeMap.Add(typeof(JavaSql.Time), (System.Int32) JavaSql.Types.TIME);
-			typeMap.Add(typeof(JavaSql.Timestamp), (System.Int32) JavaSql.Types.TIMESTAMP);
+			typeMap.Add(typeof(System.Boolean), JavaSql.Types.BOOLEAN);
+			typeMap.Add(typeof(byte[]), JavaSql.Types.VARBINARY);
+			typeMap.Add(typeof(JavaSql.Date), JavaSql.Types.DATE);
+			typeMap.Add(typeof(JavaSql.Time), JavaSql.Types.TIME);
+			typeMap.Add(typeof(JavaSql.Timestamp), JavaSql.Types.TIMESTAMP);
 			//--------------------------------------------------------
-			typeMap.Add(typeof(BlobImpl), (System.Int32) JavaSql.Types.LONGVARBINARY);
-			typeMap.Add(typeof(ClobImpl), (System.Int32) JavaSql.Types.LONGVARCHAR);
-			typeMap.Add(typeof(System.String), (System.Int32) JavaSql.Types.VARCHAR);
+			typeMap.Add(typeof(BlobImpl), JavaSql.Types.LONGVARBINARY);
+			typeMap.Add(typeof(ClobImpl), JavaSql.Types.LONGVARCHAR);
+			typeMap.Add(typeof(System.String), JavaSql.Types.VARCHAR);
 
-			typeMap.Add(typeof(JavaSql.Blob), (System.Int32) JavaSql.Types.LONGVARBINARY);
-			typeMap.Add(typeof(JavaSql.Clob), (System.Int32) JavaSql.Types.LONGVARCHAR);
+			typeMap.Add(typeof(JavaSql.Blob), JavaSql.Types.LONGVARBINARY);
+			typeMap.Add(typeof(JavaSql.Clob), JavaSql.Types.LONGVARCHAR);
 		}
 		
 		//*** Public Static methods ***
@@ -162,7 +162,7 @@ namespace net.sourceforge.jtds.jdbc
 					case JavaSql.Types.BOOLEAN: 
 						{
 							if (x == null)
-								newValue = (System.Boolean) false;
+								newValue = false;
 							else if (x is System.Boolean)
 								newValue = (System.Boolean) x;
 							else if (x is System.ValueType)
@@ -197,7 +197,7 @@ namespace net.sourceforge.jtds.jdbc
 									// LOBs longer than int.MaxValue characters or bytes cannot be
 									// read into a single array or string, so they are rejected
 									// with 22000.
-									if (length > 2147483647)
+									if (length > int.MaxValue)
 										throw new JavaSql.SQLException(Messages.getString("error.normalize.lobtoobig"), "22000");
 									
 									x = clob.getSubString(1, (int) length);
@@ -214,7 +214,7 @@ namespace net.sourceforge.jtds.jdbc
 									}
 									catch (System.ArgumentException use)
 									{
-										newValue = SupportClassNTDS.ToByteArray(((String) x)); ;
+										newValue = SupportClassNTDS.ToByteArray(((String) x));
 									}
 								}
 								else if (x is UniqueIdentifier)
@@ -247,7 +247,7 @@ namespace net.sourceforge.jtds.jdbc
 							{
 								JavaSql.Clob clob = (JavaSql.Clob) x;
 								long length = clob.length();
-								if (length > 2147483647)
+								if (length > int.MaxValue)
 									throw new JavaSql.SQLException(Messages.getString("error.normalize.lobtoobig"), "22000");
 								
 								newValue = clob.getSubString(1, (int) length);
@@ -258,7 +258,7 @@ namespace net.sourceforge.jtds.jdbc
 								{
 									JavaSql.Blob blob = (JavaSql.Blob) x;
 									long length = blob.length();
-									if (length > 2147483647)
+									if (length > int.MaxValue)
 										throw new JavaSql.SQLException(Messages.getString("error.normalize.lobtoobig"), "22000");
 									
 									x = blob.getBytes(1, (int) length);
@@ -585,7 +585,7 @@ namespace net.sourceforge.jtds.jdbc
 									}
 									else if (x is System.String)
 									{
-										newValue = new ClobImpl(callerReference, ((System.String) x)); ;
+										newValue = new ClobImpl(callerReference, ((System.String) x));
 									}
 									else
 										throw conversionError(x, jdbcType);
@@ -1195,22 +1195,22 @@ namespace net.sourceforge.jtds.jdbc
 				{
 					throw new JavaSql.SQLException(Messages.getString("error.prepare.paramnotset", System.Convert.ToString(i + 1)), "07000");
 				}
-				Object value_Renamed = list[i].value_Renamed;
+				Object value = list[i].value_Renamed;
 				// Stream values are read once here and written back into the parameter, so the
 				// second loop and embedData only see a string or bytes.
-				if (value_Renamed is System.IO.Stream || value_Renamed is System.IO.StreamReader)
+				if (value is System.IO.Stream || value is System.IO.StreamReader)
 				{
 					try
 					{
 						if (list[i].jdbcType == JavaSql.Types.LONGVARCHAR || list[i].jdbcType == JavaSql.Types.CLOB)
 						{
-							value_Renamed = list[i].getString("US-ASCII");
+							value = list[i].getString("US-ASCII");
 						}
 						else
 						{
-							value_Renamed = list[i].getBytes("US-ASCII");
+							value = list[i].getBytes("US-ASCII");
 						}
-						list[i].value_Renamed = value_Renamed;
+						list[i].value_Renamed = value;
 					}
 					catch (System.IO.IOException e)
 					{
@@ -1220,13 +1220,13 @@ namespace net.sourceforge.jtds.jdbc
 				// The length estimate is only a StringBuilder capacity hint: string length plus
 				// quotes and prefix, two hex digits per byte plus "0x", or a flat 32 for other
 				// values.
-				if (value_Renamed is System.String)
+				if (value is System.String)
 				{
-					len += ((System.String) value_Renamed).Length + 5;
+					len += ((System.String) value).Length + 5;
 				}
-				else if (value_Renamed is System.Byte[])
+				else if (value is System.Byte[])
 				{
-					len += ((System.Byte[]) value_Renamed).Length * 2 + 4;
+					len += ((System.Byte[]) value).Length * 2 + 4;
 				}
 				else
 				{
@@ -1259,19 +1259,19 @@ namespace net.sourceforge.jtds.jdbc
 		/// <summary> Convert character string encoding.</summary>
 		/// <param name="cs"> The character set name.
 		/// </param>
-		/// <param name="value_ren"> The string to encode into bytes.
+		/// <param name="value"> The string to encode into bytes.
 		/// </param>
 		/// <returns> The encoded string as a <code>byte[]</code>.
 		/// </returns>
-		internal static byte[] encodeString(String cs, String value_ren)
+		internal static byte[] encodeString(String cs, String value)
 		{
 			try
 			{
-				return System.Text.Encoding.GetEncoding(cs).GetBytes(value_ren);
+				return System.Text.Encoding.GetEncoding(cs).GetBytes(value);
 			}
 			catch (System.ArgumentException e)
 			{
-				return SupportClassNTDS.ToByteArray(value_ren);
+				return SupportClassNTDS.ToByteArray(value);
 			}
 		}
 		
@@ -1331,9 +1331,9 @@ namespace net.sourceforge.jtds.jdbc
 			// Sign bit
 			int s = ((bits & int.MinValue) != 0)?- 1:1;
 			// Exponent bits
-			int e = (int) ((bits & ((int) (0x7f800000))) >> 23);
+			int e = (bits & 0x7f800000) >> 23;
 			// Mantissa bits
-			int m = bits & unchecked((int) (0x7fffff));
+			int m = bits & 0x7fffff;
 			
 			/*
 			* Excluding numbers that don't map to
@@ -1372,7 +1372,7 @@ namespace net.sourceforge.jtds.jdbc
 			}
 			
 			// Map floating point number
-			m |= unchecked((int) (0x800000));
+			m |= 0x800000;
 			// Normal values put back the implicit leading bit, value = m × 2^(e-150), which equals
 			// 1.m × 2^(e-127) with 23 mantissa bits.
 			return (float) (s * m * System.Math.Pow(2, e - 150));
@@ -1388,7 +1388,7 @@ namespace net.sourceforge.jtds.jdbc
 		public static double longBitsToDouble(long bits)
 		{
 			// Sign bit
-			long s = ((bits & - 9223372036854775808L) != 0)?- 1:1;
+			long s = ((bits & long.MinValue) != 0)?- 1:1;
 			// Exponent bits
 			long e = (long) ((bits & 0x7ff0000000000000L) >> 52);
 			// Mantissa bits
@@ -1471,9 +1471,9 @@ namespace net.sourceforge.jtds.jdbc
 				return LONG_ZERO;
 			
 			// Map +- Infinity
-			if (d >= 9223372036854775807L)
+			if (d >= System.Int64.MaxValue)
 				return System.Int64.MaxValue;
-			else if (d <= - 9223372036854775808L)
+			else if (d <= System.Int64.MinValue)
 				return System.Int64.MinValue;
 			
 			return (long) d;
@@ -1483,11 +1483,11 @@ namespace net.sourceforge.jtds.jdbc
 		{
 			// NaN special case
 			if (isNaN(d))
-				return (long) 0x7ff8000000000000L;
+				return 0x7ff8000000000000L;
 			
 			// Infinity special cases
 			if (System.Double.IsPositiveInfinity(d))
-				return (long) 0x7ff0000000000000L;
+				return 0x7ff0000000000000L;
 			
 			if (System.Double.IsNegativeInfinity(d))
 				return unchecked((long) 0xfff0000000000000L);
@@ -1558,9 +1558,9 @@ namespace net.sourceforge.jtds.jdbc
 				return 0;
 			
 			// Map +- Infinity
-			if (d >= 2147483647)
+			if (d >= System.Int32.MaxValue)
 				return System.Int32.MaxValue;
-			else if (d <= - 2147483648)
+			else if (d <= System.Int32.MinValue)
 				return System.Int32.MinValue;
 			
 			return (int) d;
