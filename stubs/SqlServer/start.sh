@@ -2,7 +2,7 @@
 # Starts the SQL Server Express stand-in for localhost\sqlexpress, with the throwaway Kerberos
 # realm its Windows sign-in needs, unless they already run. Given a command, it then runs that
 # command with the stand-in's environment (KRB5_CONFIG, KRB5CCNAME, MONO_IOMAP=all), for example:
-#   bash stubs/SqlServer/start.sh mono 006_ExPressoDBAdmin/bin/Debug/net48/ExPressoDBAdmin.exe
+#   bash stubs/SqlServer/start.sh mono ExPressoDBAdmin/bin/Debug/net48/ExPressoDBAdmin.exe
 # Settings (environment):
 #   SQLSERVER_STATE     folder of the stand-in's state (default .stand-ins/sqlserver at the root)
 #   SQLSERVER_DATA      data folder: seed.txt, catalog.txt, one SQLite file per database
