@@ -70,10 +70,10 @@ namespace PersistentData
 		
 		private void deleteColorBarFromDB(int colorbarID)
 		{
-			String connetionString = ObjectScopeProvider.ConnectionString;
+			String connectionString = ObjectScopeProvider.ConnectionString;
 			try
 			{
-				using (SqlConnection dbConnection = new SqlConnection(connetionString))
+				using (SqlConnection dbConnection = new SqlConnection(connectionString))
 				{
 					dbConnection.Open();
 					String deleteString = "DELETE FROM color_bar_list_p_m_colorbars WHERE mapkey = @id";
@@ -84,15 +84,15 @@ namespace PersistentData
 					// The colour bar id doubles as the tree id of its containers and data holders,
 					// so one id removes the map entry and the whole stored tree.
 					deleteString = "DELETE FROM data_container_p WHERE m__tree_i_d = @id";
-					SqlCommand deleteCommand2 = new SqlCommand(deleteString, dbConnection);
-					deleteCommand2.Parameters.AddWithValue("@id", colorbarID);
-		    		result = deleteCommand2.ExecuteNonQuery();
+					deleteCommand = new SqlCommand(deleteString, dbConnection);
+					deleteCommand.Parameters.AddWithValue("@id", colorbarID);
+		    		result = deleteCommand.ExecuteNonQuery();
 		    		Console.WriteLine("Deleted containers : "+result);
 
 					deleteString = "DELETE FROM persistent_data_holder_p WHERE m_tree_i_d = @id";
-					SqlCommand deleteCommand3 = new SqlCommand(deleteString, dbConnection);
-					deleteCommand3.Parameters.AddWithValue("@id", colorbarID);
-		    		result = deleteCommand3.ExecuteNonQuery();		    		
+					deleteCommand = new SqlCommand(deleteString, dbConnection);
+					deleteCommand.Parameters.AddWithValue("@id", colorbarID);
+		    		result = deleteCommand.ExecuteNonQuery();		    		
 		    		Console.WriteLine("Deleted dataholders : "+result);
 				}
 				// The id is released only after all three deletes ran without a SqlException; on

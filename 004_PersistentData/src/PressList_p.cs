@@ -76,22 +76,22 @@ namespace PersistentData
                     // Drops the map entry row for this key in case the ORM commit above left it in
                     // the table.
                     stringToExecute = "DELETE FROM press_list_p_m_presses WHERE mapkey = @pressID";                    
-                    SqlCommand cmd4 = new SqlCommand(stringToExecute, connection);
-                    cmd4.Parameters.AddWithValue("@pressID", pressIDValue);
-                    tmp = cmd4.ExecuteNonQuery(); 
+                    cmd = new SqlCommand(stringToExecute, connection);
+                    cmd.Parameters.AddWithValue("@pressID", pressIDValue);
+                    tmp = cmd.ExecuteNonQuery(); 
 
                     stringToExecute = "DELETE FROM data_container_p WHERE m__tree_i_d = @pressID";
-                    SqlCommand cmd1 = new SqlCommand(stringToExecute, connection);                    
-                    cmd1.Parameters.AddWithValue("@pressID", pressIDValue);
-                    tmp = cmd1.ExecuteNonQuery(); 
+                    cmd = new SqlCommand(stringToExecute, connection);                    
+                    cmd.Parameters.AddWithValue("@pressID", pressIDValue);
+                    tmp = cmd.ExecuteNonQuery(); 
                     Console.WriteLine("Deleted containers : " + tmp);
 
                     // Holder rows are deleted last; the whole sequence shares one connection but
                     // no transaction, so a failure midway leaves earlier deletes in place.
                     stringToExecute = "DELETE FROM persistent_data_holder_p WHERE m_tree_i_d = @pressID";
-                    SqlCommand cmd2 = new SqlCommand(stringToExecute, connection);
-                    cmd2.Parameters.AddWithValue("@pressID", pressIDValue);
-                    tmp = cmd2.ExecuteNonQuery();                    
+                    cmd = new SqlCommand(stringToExecute, connection);
+                    cmd.Parameters.AddWithValue("@pressID", pressIDValue);
+                    tmp = cmd.ExecuteNonQuery();                    
                     Console.WriteLine("Deleted dataholders : " + tmp);
                 }
                 // Only reached when every delete succeeded, so the id is released only after its
