@@ -1016,10 +1016,10 @@ namespace ObdeDor
 			List<double> tolerances = new List<double>();
 			List<string> toleranceStatus = new List<string>();
 			
-			int incolorIndex = resultISO["TonalValues"].Count;
+			int tonalValuesCount = resultISO["TonalValues"].Count;
 			
 			IEnumerator innerEnumerator = resultISO["TonalValues"].GetEnumerator();
-			for (int j = 0; j < incolorIndex; j++)
+			for (int j = 0; j < tonalValuesCount; j++)
 			{
 				// iterate over values
 				bool hasNext = innerEnumerator.MoveNext();
@@ -1060,7 +1060,7 @@ namespace ObdeDor
 			xmlwriter.WriteEndElement(); //Summary
 			
 			xmlwriter.WriteStartElement("Values");
-			for (int i = 0; i < incolorIndex; i++)
+			for (int i = 0; i < tonalValuesCount; i++)
 			{
 				// iterate over values
 				xmlwriter.WriteStartElement("Value");

@@ -368,7 +368,7 @@ namespace ObdeDor
         /// </summary>
         static private byte GetProtectedFromTargetSet(TargetSet target)
         {
-            return (byte)(0);
+            return 0;
         }
 
         static private string TargetsToXml(TargetSet targetSet)
