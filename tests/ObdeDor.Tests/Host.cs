@@ -29,7 +29,7 @@ namespace ObdeDor.Tests
         /// </summary>
         public static void Start(string url, string workstation)
         {
-            SqlStandIn.Start("database|ExpressoDB|ONLINE|MULTI_USER|004_PersistentData/Database/ExpressoDB.sql");
+            SqlStandIn.Start("database|ExpressoDB|ONLINE|MULTI_USER|PersistentData/Database/ExpressoDB.sql");
             ObjectScopeProvider.ConnectionID = "LocalConnection";
             PersistentDataHandler.DataContainerIDList = null;
             Main(() => new PersistentDataHandler().initialize(true));

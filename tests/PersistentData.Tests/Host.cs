@@ -13,7 +13,7 @@ namespace PersistentData.Tests
     /// </summary>
     internal static class Host
     {
-        public const string Script = "004_PersistentData/Database/ExpressoDB.sql";
+        public const string Script = "PersistentData/Database/ExpressoDB.sql";
 
         /// <summary>A fresh stand-in with these databases, the provider back on LocalConnection.</summary>
         public static void StartServer(params string[] databases)
