@@ -40,22 +40,22 @@ namespace Zalterix.ColorLibrary
             {
                 case 1:
                 {
-                    m_density = m_cmyk.C;
+                    m_density = m_cMYK.C;
                     break;
                 }
                 case 2:
                 {
-                    m_density = m_cmyk.M;
+                    m_density = m_cMYK.M;
                     break;
                 }
                 case 3:
                 {
-                    m_density = m_cmyk.Y;
+                    m_density = m_cMYK.Y;
                     break;
                 }
                 case 4:
                 {
-                    m_density = m_cmyk.K;
+                    m_density = m_cMYK.K;
                     break;
                 }
                 default:
@@ -72,16 +72,16 @@ namespace Zalterix.ColorLibrary
                     }
                     else
                     {
-                        m_density = m_cmyk.K;
+                        m_density = m_cMYK.K;
                     }
                     break;
                 }
             }
 
-			Densities[0] = m_cmyk.C;
-			Densities[1] = m_cmyk.M;
-			Densities[2] = m_cmyk.Y;
-			Densities[3] = m_cmyk.K;
+			Densities[0] = m_cMYK.C;
+			Densities[1] = m_cMYK.M;
+			Densities[2] = m_cMYK.Y;
+			Densities[3] = m_cMYK.K;
         }
 
         private Lab m_labValue = new Lab();
@@ -102,11 +102,11 @@ namespace Zalterix.ColorLibrary
             get { return m_graphDValue; }
             set { m_graphDValue = value; }
         }
-        private CMYK m_cmyk = new CMYK();
+        private CMYK m_cMYK = new CMYK();
         public CMYK CMYK
         {
-            get { return m_cmyk; }
-            set { m_cmyk = value; }
+            get { return m_cMYK; }
+            set { m_cMYK = value; }
         }
         private string m_patchType;
         public string PatchType
@@ -178,7 +178,7 @@ namespace Zalterix.ColorLibrary
         public override string ToString()
         {
             // Without CMYK, the base type name is returned. Lab is read without a null check.
-            if (m_cmyk == null) return base.ToString();
+            if (m_cMYK == null) return base.ToString();
           string str = "Type: " + m_patchType;
           if (m_patchColors != null)
           {
@@ -188,7 +188,7 @@ namespace Zalterix.ColorLibrary
                   str += " " + i.ToString();
               }
           }
-          str += "  Density:  C: " + m_cmyk.C.ToString("f2") + "  M: " + m_cmyk.M.ToString("f2") + "  Y: " + m_cmyk.Y.ToString("f2") + "  K: " + m_cmyk.K.ToString("f2");
+          str += "  Density:  C: " + m_cMYK.C.ToString("f2") + "  M: " + m_cMYK.M.ToString("f2") + "  Y: " + m_cMYK.Y.ToString("f2") + "  K: " + m_cMYK.K.ToString("f2");
           str += "  Lab: " + m_labValue.L.ToString("f1") + " " + m_labValue.a.ToString("f1") + " " + m_labValue.b.ToString("f1");
           return str;
         }
